@@ -110,7 +110,8 @@ public class DraftPortfolioBlockEntry : MonoBehaviour
         // The draft is changed before the row is pooled, so the cash recount sees it gone.
         popup_draftPortfolio.singleton.openedPortfolio.DeleteDraftPortfolioInstrument( inEntry.instrument.InstrumentSymbol, portfolioType);
 
-        // The row is not removed from activeStockEntries, so deInitEntry may pool it again.
+        // The row leaves activeStockEntries too, so the four-stock rule and deInitEntry no longer see it.
+        activeStockEntries.Remove(inEntry.gameObject);
         draftStockEntryPool.returnObjToPool(inEntry.gameObject);
 
         table.Reposition();

@@ -365,8 +365,8 @@ public class popup_Marketboard : UIDialog {
 		// The quantity is read back from the label, so the label must always hold a plain integer.
 		int quantity = Convert.ToInt32 (quantityLabel.text);
 		
-		// transType 1 is sent by the buy and cover buttons, 3 by the sell and short buttons; the
-		// asset class is always sent as Equity.
+		// transType 1 is sent by the buy and cover buttons, 2 by the sell buttons and 3 by the short
+		// buttons; the asset class is always sent as Equity.
 		ITransaction transaction = new Transaction(GameDataSource._repository.UserId, currentContest.ContestId, AssetClass.Equity, transType, instSymbol, quantity);
 		
 		Dictionary<string, object> operationArgs = new Dictionary<string, object>();
@@ -409,7 +409,7 @@ public class popup_Marketboard : UIDialog {
 	
 	public void button_SellAll ()
 	{
-		doTransaction(3);
+		doTransaction(2);
 	}
 	
 	public void button_coverAll ()
@@ -429,7 +429,7 @@ public class popup_Marketboard : UIDialog {
 	
 	public void button_SellSome ()
 	{
-		doTransaction(3);
+		doTransaction(2);
 	}
 	
 	public void button_BuyMore ()

@@ -4,7 +4,7 @@ using System;
 using System.Collections.Generic;
 
 using TelleDex.DataModel.InstrumentData;
-using TelleDex.ServerProxy;
+using TelleDex.Server;
 using TelleDex.Common;
 using Mivevik.SpawnSystem;
 

@@ -199,6 +199,11 @@ namespace Newtonsoft.Json.Converters
 		RoundtripKind = 3
 	}
 
+	// The package keeps its own IXmlNode internal, so this file needs one of its own.
+	internal interface IXmlNode
+	{
+	}
+
 	internal interface IXmlDeclaration : IXmlNode
 	{
 		string Version { get; }

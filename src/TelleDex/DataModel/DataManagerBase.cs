@@ -60,6 +60,14 @@ namespace TelleDex.DataModel
             throw new NotImplementedException();
         }
 
+        /// <summary>
+        /// For operations that need no supporting data.
+        /// </summary>
+        public void RequestOperationAction(OperationName operationName)
+        {
+            RequestOperationAction(operationName, null);
+        }
+
         public virtual void ExecuteIntervalAction()
         {
             

@@ -16,6 +16,7 @@ namespace TelleDex.DataModel
         /// supportingData carries the arguments for the operation, keyed by name.
         /// </summary>
         void RequestOperationAction(OperationName operationName, Dictionary<string, object> supportingData);
+        void RequestOperationAction(OperationName operationName);
         /// <summary>
         /// Receives the server's reply for a named operation.
         /// </summary>

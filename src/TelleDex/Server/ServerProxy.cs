@@ -14,7 +14,7 @@ namespace TelleDex.Server
 {
     public class ServerProxy : MonoBehaviour, IServerProxy
     {
-        const string API_BASE = "https://api.example";
+        public static string API_BASE = "https://api.example";
                 
         /// <summary>
         /// Public so the profile and chart sources can be changed at runtime. In the URLs, "%%" is
@@ -24,11 +24,11 @@ namespace TelleDex.Server
         /// </summary>
         public Dictionary<string, string> Settings = new Dictionary<string, string> {
             {"stock_profile_urleqt", "http://finance.yahoo.com/q/pr?s=%%"},
-            {"stock_profile_rxeqt", "a:class=\"yfnc_modtitlew1\".*?>\x03a:<p>\x03b:</p>"},
+            {"stock_profile_rxeqt", "a:class=\"yfnc_modtitlew1\".*?>\u0003a:<p>\u0003b:</p>"},
             {"stock_profile_urlcur", string.Empty},
             {"stock_profile_rxcur", string.Empty},
             {"stock_profile_urletf", "http://finance.yahoo.com/q/pr?s=%%"},
-            {"stock_profile_rxetf", "a:>Fund Summary<\x03a:<td>\x03b:</td>"},
+            {"stock_profile_rxetf", "a:>Fund Summary<\u0003a:<td>\u0003b:</td>"},
             {"stock_profile_urlcom", string.Empty},
             {"stock_profile_rxcom", string.Empty},
             {"stock_chart_url", "https://charts.example/chart?symbol=%s%&frequency=%t%"}
