@@ -37,9 +37,14 @@ public abstract class GameTest : IDisposable
     }
 
     // No server runs in these tests; requests fail at once.
+    protected virtual string Api
+    {
+        get { return "http://127.0.0.1:9"; }
+    }
+
     protected void StartGame()
     {
-        Host.Start(new HostOptions { Api = "http://127.0.0.1:9", PrefsFile = PrefsFile, FrameRate = 0f });
+        Host.Start(new HostOptions { Api = Api, PrefsFile = PrefsFile, FrameRate = 0f });
     }
 
     protected void StartAtWelcome()
@@ -59,7 +64,7 @@ public abstract class GameTest : IDisposable
         return Host.Show().Split('\n').Where(l => l.Length > 0 && l[0] != ' ').ToArray();
     }
 
-    public void Dispose()
+    public virtual void Dispose()
     {
         EngineLoop.Reset();
         File.Delete(PrefsFile);
