@@ -43,6 +43,34 @@ public static class SceneBuilder
     // Label and input fields whose code switches their collider (buttons always get one).
     static readonly string[] ColliderFields = { "popup_stockProfile.bodyLabel", "popup_contestChat.chatInput" };
 
+    // "Owner.field" of a toggle -> its radio group.
+    static readonly Dictionary<string, int> ToggleGroups = new Dictionary<string, int>
+    {
+        { "popup_Bank.depostToggle", 1 }, { "popup_Bank.withdrawlToggle", 1 },
+        { "popup_Bank.creditCardToggle", 2 }, { "popup_Bank.payPalToggle", 2 }, { "popup_Bank.chinaUnionPayToggle", 2 },
+    };
+
+    // "Owner.field" of a popup list -> its items; the first is selected.
+    static readonly Dictionary<string, string> ListItems = new Dictionary<string, string>
+    {
+        { "popup_Bank.creditCardMonthList", "January February March April May June July August September October November December" },
+        { "popup_Bank.creditCardYearList", "2026 2027 2028 2029 2030 2031 2032" },
+    };
+
+    // "Owner.panel" -> the owner's fields whose objects sit inside that panel (built earlier, as fields are declared).
+    static readonly Dictionary<string, string> Panels = new Dictionary<string, string>
+    {
+        { "popup_Bank.containerMoney", "transactionAmountLabel currentBalanceLabel transactionTypeLabel depostToggle withdrawlToggle"
+            + " containerCreditCard containerWithdrawal creditCardToggle payPalToggle chinaUnionPayToggle amountInput nextButton" },
+        { "popup_Bank.containerCreditCard", "creditCardMonthList creditCardYearList creditCardZipcodeInput creditCardSecurityInput"
+            + " creditCardNumberInput firstNameInput lastNameInput" },
+        { "popup_Bank.containerWithdrawal", "withdrawalEmail withdrawalConfirmEmail" },
+        { "popup_Bank.containerIap", "iapTable iapScroller" },
+    };
+
+    // Panels the scene file holds hidden until the code shows them.
+    static readonly string[] HiddenFields = { "popup_Bank.containerWithdrawal" };
+
     // Two dialogs claim HUDGameTip; BFWUIManager keeps the last registration, and TipsController drives popup_Tips.
     static readonly string[] RegisterLast = { "popup_Tips" };
 
@@ -232,6 +260,18 @@ public static class SceneBuilder
         return null;
     }
 
+    static Transform PanelOf(Component owner, string field)
+    {
+        string prefix = owner.GetType().Name + ".";
+        foreach (KeyValuePair<string, string> p in Panels)
+        {
+            if (p.Key.StartsWith(prefix) && p.Value.Split(' ').Contains(field)
+                && owner.GetType().GetField(p.Key.Substring(prefix.Length))?.GetValue(owner) is GameObject panel && panel != null)
+                return panel.transform;
+        }
+        return null;
+    }
+
     static object Make(Type type, string name, Component owner, int depth)
     {
         if (typeof(Texture).IsAssignableFrom(type))
@@ -246,13 +286,21 @@ public static class SceneBuilder
         if (depth >= MaxDepth)
             return null;
 
-        GameObject go = Child(owner.transform, name);
+        GameObject go = Child(PanelOf(owner, name) ?? owner.transform, name);
+        go.SetActive(!HiddenFields.Contains(owner.GetType().Name + "." + name));
         if (type == typeof(GameObject))
             return go;
         if (type == typeof(Transform))
             return go.transform;
         Component c = go.AddComponent(type == typeof(Collider) ? typeof(BoxCollider) : type);
         string key = owner.GetType().Name + "." + name;
+        if (c is UIToggle toggle && ToggleGroups.TryGetValue(key, out int group))
+            toggle.group = group;
+        if (c is UIPopupList list && ListItems.TryGetValue(key, out string items))
+        {
+            list.items.AddRange(items.Split(' '));
+            list.value = list.items[0];
+        }
         if (c is UIButton || ColliderFields.Contains(key))
             go.AddComponent<BoxCollider>();
         // As the scene set them: password inputs mask what is typed.

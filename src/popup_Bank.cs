@@ -106,6 +106,11 @@ public class popup_Bank : UIDialog
     void updateDisplayedAmount()
     {
         amountInput.value = EquationHelper.formatCashValue(currAmount).ToString();
+        // Next is disabled on open; a chosen amount enables it.
+        nextButton.state = UIButtonColor.State.Normal;
+        if (nextButton.GetComponent<BoxCollider>() != null) {
+            nextButton.GetComponent<BoxCollider>().enabled = true;
+        }
     }
     
     public void checkbox_CashSourceValueChange()

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine (UnityEngine): PlayerPrefs kept in a JSON file, Resources.Load of plain prefab files.
+// Stand-in for the Unity engine (UnityEngine): PlayerPrefs kept in a JSON file, Resources.Load of plain prefab and text files.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -66,6 +66,12 @@ namespace UnityEngine
         }
     }
 
+    public class TextAsset : Object
+    {
+        public TextAsset(string text) { this.text = text ?? string.Empty; }
+        public string text { get; private set; }
+    }
+
     public static class Resources
     {
         static readonly Dictionary<string, GameObject> _cache = new Dictionary<string, GameObject>();
@@ -89,7 +95,7 @@ namespace UnityEngine
         {
             if (_cache.TryGetValue(path, out GameObject cached) && cached != null) return cached;
             string file = Path.Combine(RootPath, path + ".prefab");
-            if (!File.Exists(file)) return null;
+            if (!File.Exists(file)) return LoadText(path);
             EngineLoop._suspend++;
             try
             {
@@ -102,6 +108,13 @@ namespace UnityEngine
                 return null;
             }
             finally { EngineLoop._suspend--; }
+        }
+
+        // A text file beside the prefabs ("<path>.txt") loads as a TextAsset.
+        static TextAsset LoadText(string path)
+        {
+            string file = Path.Combine(RootPath, path + ".txt");
+            return File.Exists(file) ? new TextAsset(File.ReadAllText(file)) { name = Path.GetFileName(path) } : null;
         }
 
         static GameObject Build(JObject j, Transform parent)

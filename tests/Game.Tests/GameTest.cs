@@ -28,6 +28,8 @@ public abstract class GameTest : IDisposable
         }
         SaveGameController.saveGameSystemInitialized = false;
         TipsController.tipsSystemInitalized = false;
+        IAPController.IAPSystemInitialized = false;
+        GoogleStore.ConfirmReceipt = null;
         PlayerPrefs.FilePath = PrefsFile;
     }
 
