@@ -40,6 +40,16 @@ public static class SceneBuilder
         { "popup_contestChat.myInfScroller", "InviteFriendToContestEntry" },
     };
 
+    // "Owner.field" -> the owner's GameObject field the widget sits under (panels the code shows and hides).
+    static readonly Dictionary<string, string> Containers = new Dictionary<string, string>
+    {
+        { "popup_signUp.userNameInput", "accountInformationContainer" }, { "popup_signUp.userEmailInput", "accountInformationContainer" },
+        { "popup_signUp.accountSecurityPasswordInput", "accountSecurityContainer" },
+        { "popup_signUp.accountSecurityPasswordConfirmInput", "accountSecurityContainer" },
+        { "popup_signUp.readTOSToggle", "accountSecurityContainer" }, { "popup_signUp.accountSecurityDoneButton", "accountSecurityContainer" },
+        { "popup_mapHud.notificationsCountLabel", "notificationsAvailableButton" },
+    };
+
     // Label and input fields whose code switches their collider (buttons always get one).
     static readonly string[] ColliderFields = { "popup_stockProfile.bodyLabel", "popup_contestChat.chatInput" };
 
@@ -246,13 +256,16 @@ public static class SceneBuilder
         if (depth >= MaxDepth)
             return null;
 
-        GameObject go = Child(owner.transform, name);
+        string key = owner.GetType().Name + "." + name;
+        Transform parent = owner.transform;
+        if (Containers.TryGetValue(key, out string box) && owner.GetType().GetField(box)?.GetValue(owner) is GameObject container && container != null)
+            parent = container.transform;
+        GameObject go = Child(parent, name);
         if (type == typeof(GameObject))
             return go;
         if (type == typeof(Transform))
             return go.transform;
         Component c = go.AddComponent(type == typeof(Collider) ? typeof(BoxCollider) : type);
-        string key = owner.GetType().Name + "." + name;
         if (c is UIButton || ColliderFields.Contains(key))
             go.AddComponent<BoxCollider>();
         // As the scene set them: password inputs mask what is typed.

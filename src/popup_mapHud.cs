@@ -78,6 +78,7 @@ public class popup_mapHud : UIDialog
 			else
 			{
 				instrumentResponseFinished = true;
+				TipsController.showTipIfUnseen("WelcomeTip", "CityTip", null);
 			}
 		}
 		

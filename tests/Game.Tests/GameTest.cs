@@ -17,6 +17,12 @@ public abstract class GameTest : IDisposable
 
     protected GameTest()
     {
+        ResetEngine();
+    }
+
+    // As a new start of the app: an empty engine, the statics cleared and PlayerPrefs read again from the file.
+    protected void ResetEngine()
+    {
         EngineLoop.Reset();
         foreach (Assembly a in new[] { SceneBuilder.Game, typeof(SocialFacebookManager).Assembly })
         {
