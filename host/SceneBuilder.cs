@@ -66,6 +66,9 @@ public static class SceneBuilder
             + " creditCardNumberInput firstNameInput lastNameInput" },
         { "popup_Bank.containerWithdrawal", "withdrawalEmail withdrawalConfirmEmail" },
         { "popup_Bank.containerIap", "iapTable iapScroller" },
+        { "popup_signUp.accountInformationContainer", "userNameInput userEmailInput" },
+        { "popup_signUp.accountSecurityContainer", "accountSecurityPasswordInput accountSecurityPasswordConfirmInput readTOSToggle accountSecurityDoneButton" },
+        { "popup_mapHud.notificationsAvailableButton", "notificationsCountLabel" },
     };
 
     // Panels the scene file holds hidden until the code shows them.
@@ -286,14 +289,14 @@ public static class SceneBuilder
         if (depth >= MaxDepth)
             return null;
 
+        string key = owner.GetType().Name + "." + name;
         GameObject go = Child(PanelOf(owner, name) ?? owner.transform, name);
-        go.SetActive(!HiddenFields.Contains(owner.GetType().Name + "." + name));
+        go.SetActive(!HiddenFields.Contains(key));
         if (type == typeof(GameObject))
             return go;
         if (type == typeof(Transform))
             return go.transform;
         Component c = go.AddComponent(type == typeof(Collider) ? typeof(BoxCollider) : type);
-        string key = owner.GetType().Name + "." + name;
         if (c is UIToggle toggle && ToggleGroups.TryGetValue(key, out int group))
             toggle.group = group;
         if (c is UIPopupList list && ListItems.TryGetValue(key, out string items))
