@@ -40,6 +40,27 @@ public static class SceneBuilder
         { "popup_contestChat.myInfScroller", "InviteFriendToContestEntry" },
     };
 
+    // "Owner.field" -> the container field it sits under, so that hiding the container hides it too.
+    static readonly Dictionary<string, string> Nested = new Dictionary<string, string>
+    {
+        { "popup_portfolioBook.portfolioBookScrollView", "portBookContainer" }, { "popup_portfolioBook.portfolioBookTable", "portBookContainer" },
+        { "popup_draftPortfolio.blockEntryScrollView", "draftPortfolioContainer" }, { "popup_draftPortfolio.blockEntryTable", "draftPortfolioContainer" },
+        { "popup_draftPortfolio.myInfScroller", "miniMarketboardContainer" }, { "popup_draftPortfolio.assetClassPopup", "miniMarketboardContainer" },
+        { "popup_draftPortfolio.sectorClassLabel", "miniMarketboardContainer" }, { "popup_draftPortfolio.sectorClassContainer", "miniMarketboardContainer" },
+        { "popup_draftPortfolio.searchInput", "miniMarketboardContainer" }, { "popup_draftPortfolio.searchButton", "miniMarketboardContainer" },
+        { "popup_draftPortfolio.sectorClassTable", "sectorClassContainer" }, { "popup_draftPortfolio.sectorClassScroller", "sectorClassContainer" },
+    };
+
+    // "Owner.field" of a GameObject -> the sprite its object shows in the scene ("" for a plain background).
+    static readonly Dictionary<string, string> SpriteObjects = new Dictionary<string, string>
+    {
+        { "PortfolioBookEntry.greyBackSprite", "" }, { "PortfolioBookEntry.longIcon", "longIcon" },
+        { "PortfolioBookEntry.shortIcon", "shortIcon" }, { "PortfolioBookEntry.shortLongIcon", "shortLongIcon" },
+        { "popup_draftPortfolio.contestTypeLongSprite", "long" }, { "popup_draftPortfolio.contestTypeShortSprite", "short" },
+        { "popup_draftPortfolio.contestTypeLongShortSprite", "longShort" },
+        { "popup_draftPortfolio.joinButton", "joinButton" }, { "popup_draftPortfolio.saveButton", "saveButton" },
+    };
+
     // Label and input fields whose code switches their collider (buttons always get one).
     static readonly string[] ColliderFields = { "popup_stockProfile.bodyLabel", "popup_contestChat.chatInput" };
 
@@ -192,6 +213,16 @@ public static class SceneBuilder
                 f.SetValue(owner, Make(t, f.Name, owner, depth));
             }
         }
+        foreach (FieldInfo f in SceneFields(owner.GetType()))
+        {
+            if (Nested.TryGetValue(owner.GetType().Name + "." + f.Name, out string parent))
+                ObjectOf(f.GetValue(owner)).transform.SetParent(ObjectOf(owner.GetType().GetField(parent).GetValue(owner)).transform, false);
+        }
+    }
+
+    static GameObject ObjectOf(object value)
+    {
+        return value as GameObject ?? ((Component)value).gameObject;
     }
 
     // Public or [SerializeField] instance fields declared in the game's classes, as the scene file would set them.
@@ -247,14 +278,20 @@ public static class SceneBuilder
             return null;
 
         GameObject go = Child(owner.transform, name);
+        string key = owner.GetType().Name + "." + name;
         if (type == typeof(GameObject))
+        {
+            if (SpriteObjects.TryGetValue(key, out string sprite))
+                go.AddComponent<UISprite>().spriteName = sprite;
             return go;
+        }
         if (type == typeof(Transform))
             return go.transform;
         Component c = go.AddComponent(type == typeof(Collider) ? typeof(BoxCollider) : type);
-        string key = owner.GetType().Name + "." + name;
         if (c is UIButton || ColliderFields.Contains(key))
             go.AddComponent<BoxCollider>();
+        if (c is UIProgressBar bar)
+            bar.thumb = Child(go.transform, "thumb").transform;
         // As the scene set them: password inputs mask what is typed.
         if (c is UIInput input && name.IndexOf("password", StringComparison.OrdinalIgnoreCase) >= 0)
             input.inputType = UIInput.InputType.Password;

@@ -43,6 +43,8 @@ public static class ScreenPrinter
                 rows = table.GetChildList();
             else if (c is UIGrid grid)
                 rows = grid.GetChildList();
+            else if (c is InfiniteScroller scroller)
+                rows = scroller.objectForIndexList.OrderBy(p => p.Key).Select(p => p.Value.transform).Where(t => t.gameObject.activeSelf).ToList();
         }
         if (rows == null)
         {
@@ -66,7 +68,7 @@ public static class ScreenPrinter
         switch (c)
         {
             case UILabel label:
-                return label.text.Length == 0 ? null : ": " + Flat(label.text);
+                return label.text.Length == 0 ? null : ": " + Flat(label.text) + (label.alpha < 1f ? " (dimmed)" : "");
             case UIInput input:
                 if (input.value.Length == 0)
                     return input.defaultText.Length == 0 ? " [input]" : " [input]: [" + Flat(input.defaultText) + "]";

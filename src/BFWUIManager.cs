@@ -144,6 +144,8 @@ public class BFWUIManager : MonoBehaviour
 				beginTransitionOut(thisDialog, instant);
 				break;
 			case dialogStates.Opening:
+			case dialogStates.Closing:
+				// A close asked while closing also undoes a reopen already queued (closeDialogThenShowWait).
 				queueAfterTransition(thisDialog, () => closeOpenDialog(dialog, instant));
 				break;
 		}
