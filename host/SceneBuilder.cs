@@ -40,6 +40,16 @@ public static class SceneBuilder
         { "popup_contestChat.myInfScroller", "InviteFriendToContestEntry" },
     };
 
+    // "Owner.field" of a GameObject -> the sprite its object shows in the scene ("" for a plain background).
+    static readonly Dictionary<string, string> SpriteObjects = new Dictionary<string, string>
+    {
+        { "PortfolioBookEntry.greyBackSprite", "" }, { "PortfolioBookEntry.longIcon", "longIcon" },
+        { "PortfolioBookEntry.shortIcon", "shortIcon" }, { "PortfolioBookEntry.shortLongIcon", "shortLongIcon" },
+        { "popup_draftPortfolio.contestTypeLongSprite", "long" }, { "popup_draftPortfolio.contestTypeShortSprite", "short" },
+        { "popup_draftPortfolio.contestTypeLongShortSprite", "longShort" },
+        { "popup_draftPortfolio.joinButton", "joinButton" }, { "popup_draftPortfolio.saveButton", "saveButton" },
+    };
+
     // Label and input fields whose code switches their collider (buttons always get one).
     static readonly string[] ColliderFields = { "popup_stockProfile.bodyLabel", "popup_contestChat.chatInput" };
 
@@ -57,7 +67,7 @@ public static class SceneBuilder
         { "popup_Bank.creditCardYearList", "2026 2027 2028 2029 2030 2031 2032" },
     };
 
-    // "Owner.panel" -> the owner's fields whose objects sit inside that panel (built earlier, as fields are declared).
+    // "Owner.panel" -> the owner's fields whose objects sit inside that panel, so hiding the panel hides them.
     static readonly Dictionary<string, string> Panels = new Dictionary<string, string>
     {
         { "popup_Bank.containerMoney", "transactionAmountLabel currentBalanceLabel transactionTypeLabel depostToggle withdrawlToggle"
@@ -69,6 +79,10 @@ public static class SceneBuilder
         { "popup_signUp.accountInformationContainer", "userNameInput userEmailInput" },
         { "popup_signUp.accountSecurityContainer", "accountSecurityPasswordInput accountSecurityPasswordConfirmInput readTOSToggle accountSecurityDoneButton" },
         { "popup_mapHud.notificationsAvailableButton", "notificationsCountLabel" },
+        { "popup_portfolioBook.portBookContainer", "portfolioBookScrollView portfolioBookTable" },
+        { "popup_draftPortfolio.draftPortfolioContainer", "blockEntryScrollView blockEntryTable" },
+        { "popup_draftPortfolio.miniMarketboardContainer", "myInfScroller assetClassPopup sectorClassLabel sectorClassContainer searchInput searchButton" },
+        { "popup_draftPortfolio.sectorClassContainer", "sectorClassTable sectorClassScroller" },
     };
 
     // Panels the scene file holds hidden until the code shows them.
@@ -223,6 +237,19 @@ public static class SceneBuilder
                 f.SetValue(owner, Make(t, f.Name, owner, depth));
             }
         }
+        // Widgets inside a panel go under it once every field is built, so hiding the panel hides them.
+        string prefix = owner.GetType().Name + ".";
+        foreach (KeyValuePair<string, string> p in Panels.Where(p => p.Key.StartsWith(prefix)))
+        {
+            Transform panel = ObjectOf(owner.GetType().GetField(p.Key.Substring(prefix.Length)).GetValue(owner)).transform;
+            foreach (string field in p.Value.Split(' '))
+                ObjectOf(owner.GetType().GetField(field).GetValue(owner)).transform.SetParent(panel, false);
+        }
+    }
+
+    static GameObject ObjectOf(object value)
+    {
+        return value as GameObject ?? ((Component)value).gameObject;
     }
 
     // Public or [SerializeField] instance fields declared in the game's classes, as the scene file would set them.
@@ -263,18 +290,6 @@ public static class SceneBuilder
         return null;
     }
 
-    static Transform PanelOf(Component owner, string field)
-    {
-        string prefix = owner.GetType().Name + ".";
-        foreach (KeyValuePair<string, string> p in Panels)
-        {
-            if (p.Key.StartsWith(prefix) && p.Value.Split(' ').Contains(field)
-                && owner.GetType().GetField(p.Key.Substring(prefix.Length))?.GetValue(owner) is GameObject panel && panel != null)
-                return panel.transform;
-        }
-        return null;
-    }
-
     static object Make(Type type, string name, Component owner, int depth)
     {
         if (typeof(Texture).IsAssignableFrom(type))
@@ -289,11 +304,15 @@ public static class SceneBuilder
         if (depth >= MaxDepth)
             return null;
 
+        GameObject go = Child(owner.transform, name);
         string key = owner.GetType().Name + "." + name;
-        GameObject go = Child(PanelOf(owner, name) ?? owner.transform, name);
         go.SetActive(!HiddenFields.Contains(key));
         if (type == typeof(GameObject))
+        {
+            if (SpriteObjects.TryGetValue(key, out string sprite))
+                go.AddComponent<UISprite>().spriteName = sprite;
             return go;
+        }
         if (type == typeof(Transform))
             return go.transform;
         Component c = go.AddComponent(type == typeof(Collider) ? typeof(BoxCollider) : type);
@@ -306,6 +325,8 @@ public static class SceneBuilder
         }
         if (c is UIButton || ColliderFields.Contains(key))
             go.AddComponent<BoxCollider>();
+        if (c is UIProgressBar bar)
+            bar.thumb = Child(go.transform, "thumb").transform;
         // As the scene set them: password inputs mask what is typed.
         if (c is UIInput input && name.IndexOf("password", StringComparison.OrdinalIgnoreCase) >= 0)
             input.inputType = UIInput.InputType.Password;
