@@ -7,7 +7,7 @@ using System.Reflection;
 using Mivevik.SpawnSystem;
 using UnityEngine;
 
-public static class SceneBuilder
+public static partial class SceneBuilder
 {
     const int MaxDepth = 4;
     const BindingFlags Declared = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
@@ -62,8 +62,10 @@ public static class SceneBuilder
         if (data != null)
             roots.Add(data);
         roots.Add(Root("SocialFacebookManager", typeof(SocialFacebookManager)));
-        // The map scene (touch input, map camera, buildings) joins here with issue 9.
-        roots.Add(BuildUI());
+        GameObject ui = BuildUI();
+        roots.Add(ui);
+        // The map scene (touch input, map camera, buildings) and the objects no screen holds.
+        BuildMapScene(ui, roots);
 
         foreach (Component c in _toFill.ToArray())
             Fill(c, 0);
@@ -236,6 +238,9 @@ public static class SceneBuilder
     {
         if (typeof(Texture).IsAssignableFrom(type))
             return new Texture2D(1, 1);
+        object placed = SceneObject(owner, name, type);
+        if (placed != null)
+            return placed;
         if (type.Assembly == Game)
         {
             // The scene's single instances, and the owner's own ancestors, are referenced rather than built again.
@@ -252,6 +257,7 @@ public static class SceneBuilder
         if (type == typeof(Transform))
             return go.transform;
         Component c = go.AddComponent(type == typeof(Collider) ? typeof(BoxCollider) : type);
+        SetValues(c);
         string key = owner.GetType().Name + "." + name;
         if (c is UIButton || ColliderFields.Contains(key))
             go.AddComponent<BoxCollider>();

@@ -13,7 +13,8 @@ public class BuildingInteraction : MonoBehaviour
     public Camera gameCamera;
     public Camera uiCamera;
     private Transform mTrans;
-    private bool mIsVisible;
+    // Starts as shown (the children are active), so the first Update hides them for a target out of view.
+    private bool mIsVisible = true;
     public BFWUIManager.uiDialogs openDialogOnTap;
     public IContest myContest;
     public int TopPlayerID;

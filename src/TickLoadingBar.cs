@@ -49,9 +49,8 @@ public class TickLoadingBar : MonoBehaviour {
     
     public void updateLoadPercent(float inPercent)
     {
-        // The result is tickCount divided by the input, capped at tickCount; an input of 0 also
-        // gives a value above the cap, so it ends up capped.
-        currTickValue = Mathf.CeilToInt(tickCount / inPercent);
+        // The input is a fraction (0 to 1) of the bar; values above 1 are capped at tickCount.
+        currTickValue = Mathf.CeilToInt(tickCount * inPercent);
         if (currTickValue > tickCount) 
             currTickValue = tickCount;
     }

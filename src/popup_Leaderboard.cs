@@ -34,7 +34,6 @@ public class popup_Leaderboard : UIDialog
     void Start()
     {
         mySpawnPool = SpawnPoolOverlord.singleton.getSpawnPool("LeaderboardEntries");
-        populateLeaderboard();
     }
 
     public override void transitionInPrepare()
