@@ -7,7 +7,7 @@ using System.Reflection;
 using Mivevik.SpawnSystem;
 using UnityEngine;
 
-public static class SceneBuilder
+public static partial class SceneBuilder
 {
     const int MaxDepth = 4;
     const BindingFlags Declared = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
@@ -107,8 +107,10 @@ public static class SceneBuilder
         if (data != null)
             roots.Add(data);
         roots.Add(Root("SocialFacebookManager", typeof(SocialFacebookManager)));
-        // The map scene (touch input, map camera, buildings) joins here with issue 9.
-        roots.Add(BuildUI());
+        GameObject ui = BuildUI();
+        roots.Add(ui);
+        // The map scene (touch input, map camera, buildings) and the objects no screen holds.
+        BuildMapScene(ui, roots);
 
         foreach (Component c in _toFill.ToArray())
             Fill(c, 0);
@@ -294,6 +296,9 @@ public static class SceneBuilder
     {
         if (typeof(Texture).IsAssignableFrom(type))
             return new Texture2D(1, 1);
+        object placed = SceneObject(owner, name, type);
+        if (placed != null)
+            return placed;
         if (type.Assembly == Game)
         {
             // The scene's single instances, and the owner's own ancestors, are referenced rather than built again.
@@ -316,6 +321,7 @@ public static class SceneBuilder
         if (type == typeof(Transform))
             return go.transform;
         Component c = go.AddComponent(type == typeof(Collider) ? typeof(BoxCollider) : type);
+        SetValues(c);
         if (c is UIToggle toggle && ToggleGroups.TryGetValue(key, out int group))
             toggle.group = group;
         if (c is UIPopupList list && ListItems.TryGetValue(key, out string items))
