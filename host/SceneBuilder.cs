@@ -14,7 +14,8 @@ public static class SceneBuilder
 
     public static readonly Assembly Game = typeof(UIDialog).Assembly;
 
-    // Pool id -> one row: a game class or an NGUI widget; "/UILabel" puts the widget on a child of the row.
+    // Pool id -> one row: a game class or an NGUI widget; "/UILabel" puts the widget on a child of the row,
+    // "+Class" adds a component on a child (a second collider's script).
     static readonly string[,] PoolRows =
     {
         { "ContestListEntries", "ContestListEntry" }, { "LeaderboardEntries", "LeaderboardEntry" },
@@ -22,7 +23,7 @@ public static class SceneBuilder
         { "InviteFriendToContestEntry", "InviteFriendToContestEntry" }, { "PortfolioBookEntry", "PortfolioBookEntry" },
         { "ContestContestantsEntry", "ContestContestantsEntry" }, { "ContestRuleLabel", "UILabel" },
         { "ContestRuleBoldLabel", "UILabel" }, { "ChartLabelPrefab", "/UILabel" }, { "ChartLinePrefab", "UISprite" },
-        { "MarketboardStockEntry", "MarketboardStockEntry" }, { "DraftPortfolioBlockEntry", "DraftPortfolioBlockEntry" },
+        { "MarketboardStockEntry", "MarketboardStockEntry+ExtraDragEntry" }, { "DraftPortfolioBlockEntry", "DraftPortfolioBlockEntry" },
         { "DraftPortfolioStockEntry", "DraftPortfolioStockEntry" }, { "ContestPortfolioBlockEntry", "ContestPortfolioBlockEntry" },
         { "ContestPortfolioStockEntry", "ContestPortfolioStockEntry" }, { "TradingTypeEntries", "TradingTypeEntry" },
         { "IAPEntries", "IAPPurchaseEntry" }, { "ContestUserListEntries", "ContestUserListEntry" },
@@ -40,6 +41,22 @@ public static class SceneBuilder
         { "popup_contestChat.myInfScroller", "InviteFriendToContestEntry" },
     };
 
+    // "Owner.field" pointing at a prefab asset -> the pool whose prefab it is.
+    static readonly Dictionary<string, string> PrefabFields = new Dictionary<string, string>
+    {
+        { "popup_stockProfile.labelPrefab", "ChartLabelPrefab" }, { "popup_stockProfile.linePrefab", "ChartLinePrefab" },
+    };
+
+    // "Owner.container" -> the owner's fields that sit inside that container object ("x*" = names starting with x);
+    // inner containers come first.
+    static readonly string[,] Containers =
+    {
+        { "popup_contestPortfolio.sectorClassContainer", "sectorClassTable sectorClassScroller" },
+        { "popup_contestPortfolio.miniMarketboardContainer", "myInfScroller assetClassPopup sectorClass* searchInput searchButton" },
+        { "popup_contestPortfolio.stockInfo_container", "stockInfo_*" },
+        { "popup_contestPortfolio.contestPortfolio_container", "blockEntry*" },
+    };
+
     // Label and input fields whose code switches their collider (buttons always get one).
     static readonly string[] ColliderFields = { "popup_stockProfile.bodyLabel", "popup_contestChat.chatInput" };
 
@@ -52,10 +69,12 @@ public static class SceneBuilder
     // The scene's one instance of each of these; a field of such a type points at it instead of a new child.
     static readonly List<Component> _shared = new List<Component>();
     static readonly List<Component> _toFill = new List<Component>();
+    static readonly Dictionary<string, GameObject> _prefabs = new Dictionary<string, GameObject>();
 
     public static void Build(string apiBase)
     {
         _shared.Clear();
+        _prefabs.Clear();
         _toFill.Clear();
         List<GameObject> roots = new List<GameObject> { BuildPools() };
         GameObject data = BuildDataSource(apiBase);
@@ -111,14 +130,16 @@ public static class SceneBuilder
             pool.poolId = PoolRows[i, 0];
             pool.poolSize = 5;
             pool.myPrefabs = new[] { prefab };
+            _prefabs[PoolRows[i, 0]] = prefab;
         }
         return overlord;
     }
 
     static GameObject BuildRow(string spec)
     {
+        string[] parts = spec.Split('+');
         bool onChild = spec.StartsWith("/");
-        Type type = FindType(spec.TrimStart('/'));
+        Type type = FindType(parts[0].TrimStart('/'));
         if (type == null)
             return null;
         GameObject row = new GameObject(type.Name);
@@ -127,6 +148,12 @@ public static class SceneBuilder
         Component c = Add(onChild ? Child(row.transform, type.Name) : row, type);
         if (c is UIButton)
             c.gameObject.AddComponent<BoxCollider>();
+        foreach (string extra in parts.Skip(1))
+        {
+            GameObject child = Child(row.transform, extra);
+            child.AddComponent<BoxCollider>().size = RowSize;
+            Add(child, FindType(extra));
+        }
         return row;
     }
 
@@ -192,6 +219,24 @@ public static class SceneBuilder
                 f.SetValue(owner, Make(t, f.Name, owner, depth));
             }
         }
+        Nest(owner);
+    }
+
+    static void Nest(Component owner)
+    {
+        string type = owner.GetType().Name + ".";
+        for (int i = 0; i < Containers.GetLength(0); i++)
+        {
+            Transform box = Containers[i, 0].StartsWith(type) ? owner.transform.Find(Containers[i, 0].Substring(type.Length)) : null;
+            if (box == null)
+                continue;
+            string[] names = Containers[i, 1].Split(' ');
+            foreach (Transform child in owner.transform)
+            {
+                if (child != box && names.Any(n => n.EndsWith("*") ? child.name.StartsWith(n.TrimEnd('*')) : child.name == n))
+                    child.SetParent(box, false);
+            }
+        }
     }
 
     // Public or [SerializeField] instance fields declared in the game's classes, as the scene file would set them.
@@ -243,6 +288,8 @@ public static class SceneBuilder
             if (existing != null)
                 return existing;
         }
+        if (PrefabFields.TryGetValue(owner.GetType().Name + "." + name, out string prefabPool) && _prefabs.TryGetValue(prefabPool, out GameObject prefab))
+            return prefab;
         if (depth >= MaxDepth)
             return null;
 

@@ -43,6 +43,9 @@ public static class ScreenPrinter
                 rows = table.GetChildList();
             else if (c is UIGrid grid)
                 rows = grid.GetChildList();
+            else if (c is InfiniteScroller) // its cells: the children it measures by their collider
+                rows = go.transform.Cast<Transform>().Where(t => t.gameObject.activeSelf && t.GetComponent<BoxCollider>() != null)
+                    .OrderByDescending(t => t.localPosition.y).ThenBy(t => t.localPosition.x).ToList();
         }
         if (rows == null)
         {
@@ -66,7 +69,7 @@ public static class ScreenPrinter
         switch (c)
         {
             case UILabel label:
-                return label.text.Length == 0 ? null : ": " + Flat(label.text);
+                return label.text.Length == 0 ? null : ": " + Flat(label.text) + (label.alpha < 1f ? " (dimmed)" : "");
             case UIInput input:
                 if (input.value.Length == 0)
                     return input.defaultText.Length == 0 ? " [input]" : " [input]: [" + Flat(input.defaultText) + "]";

@@ -181,7 +181,7 @@ public class MarketboardStockEntry : MonoBehaviour {
 		// open, the entry is not refreshed.
 		if(BFWUIManager.singleton.isDialogOpen(BFWUIManager.uiDialogs.HUDMarketboard))
         {
-            initEntry(popup_Marketboard.singleton.currentDisplayedInstruments[inIndex]);
+            initEntry(popup_Marketboard.singleton.indexedInstruments[inIndex]);
         }
         else if(BFWUIManager.singleton.isDialogOpen(BFWUIManager.uiDialogs.HUDDraftPortfolio))
         {

@@ -137,7 +137,7 @@ public class popup_contestPortfolio : UIDialog
 				
 				// Any exception thrown while de-initialising an entry is ignored, so that pooled
 				// object is still returned to the pool.
-				s.GetComponent<DraftPortfolioBlockEntry>().deInitEntry();
+				s.GetComponent<ContestPortfolioBlockEntry>().deInitEntry();
 			}
 			catch
 			{}

@@ -94,6 +94,24 @@ namespace GameServer
             }
         }
 
+        // Enters a player into a contest that has not started, as a join with one entry would; each pick is a
+        // symbol with its percent of the starting cash, a negative percent for a short position.
+        public void Enter(string userName, int contestId, params (string Symbol, decimal Percent)[] picks)
+        {
+            lock (_lock)
+            {
+                var p = new FullPortfolio
+                {
+                    Name = "Entry", PortfolioTypeID = 3, PortfolioInstruments = picks.Select(x => new PortfolioInstrumentBase
+                    {
+                        Symbol = x.Symbol, PortfolioTypeID = x.Percent < 0 ? 2 : 1, SharesPercent = Math.Abs(x.Percent)
+                    }).ToList()
+                };
+                try { Join(FindUser(userName) ?? throw new ApiError("There is no user " + userName + "."), ContestById(contestId), 0, 1, p, null); }
+                catch (ApiError e) { throw new InvalidOperationException(e.Message); }
+            }
+        }
+
         Contest NewContest(int type, int side, DateTime start, TimeSpan duration, decimal fee, string label)
         {
             start = start.AddTicks(-(start.Ticks % TimeSpan.TicksPerSecond));
