@@ -14,7 +14,8 @@ public static partial class SceneBuilder
 
     public static readonly Assembly Game = typeof(UIDialog).Assembly;
 
-    // Pool id -> one row: a game class or an NGUI widget; "/UILabel" puts the widget on a child of the row.
+    // Pool id -> one row: a game class or an NGUI widget; "/UILabel" puts the widget on a child of the row,
+    // "+Class" adds a component on a child (a second collider's script).
     static readonly string[,] PoolRows =
     {
         { "ContestListEntries", "ContestListEntry" }, { "LeaderboardEntries", "LeaderboardEntry" },
@@ -22,7 +23,7 @@ public static partial class SceneBuilder
         { "InviteFriendToContestEntry", "InviteFriendToContestEntry" }, { "PortfolioBookEntry", "PortfolioBookEntry" },
         { "ContestContestantsEntry", "ContestContestantsEntry" }, { "ContestRuleLabel", "UILabel" },
         { "ContestRuleBoldLabel", "UILabel" }, { "ChartLabelPrefab", "/UILabel" }, { "ChartLinePrefab", "UISprite" },
-        { "MarketboardStockEntry", "MarketboardStockEntry" }, { "DraftPortfolioBlockEntry", "DraftPortfolioBlockEntry" },
+        { "MarketboardStockEntry", "MarketboardStockEntry+ExtraDragEntry" }, { "DraftPortfolioBlockEntry", "DraftPortfolioBlockEntry" },
         { "DraftPortfolioStockEntry", "DraftPortfolioStockEntry" }, { "ContestPortfolioBlockEntry", "ContestPortfolioBlockEntry" },
         { "ContestPortfolioStockEntry", "ContestPortfolioStockEntry" }, { "TradingTypeEntries", "TradingTypeEntry" },
         { "IAPEntries", "IAPPurchaseEntry" }, { "ContestUserListEntries", "ContestUserListEntry" },
@@ -50,6 +51,12 @@ public static partial class SceneBuilder
         { "popup_draftPortfolio.joinButton", "joinButton" }, { "popup_draftPortfolio.saveButton", "saveButton" },
     };
 
+    // "Owner.field" pointing at a prefab asset -> the pool whose prefab it is.
+    static readonly Dictionary<string, string> PrefabFields = new Dictionary<string, string>
+    {
+        { "popup_stockProfile.labelPrefab", "ChartLabelPrefab" }, { "popup_stockProfile.linePrefab", "ChartLinePrefab" },
+    };
+
     // Label and input fields whose code switches their collider (buttons always get one).
     static readonly string[] ColliderFields = { "popup_stockProfile.bodyLabel", "popup_contestChat.chatInput" };
 
@@ -67,7 +74,8 @@ public static partial class SceneBuilder
         { "popup_Bank.creditCardYearList", "2026 2027 2028 2029 2030 2031 2032" },
     };
 
-    // "Owner.panel" -> the owner's fields whose objects sit inside that panel, so hiding the panel hides them.
+    // "Owner.panel" -> the owner's fields whose objects sit inside that panel, so hiding the panel hides them
+    // ("x*" = the fields whose names start with x).
     static readonly Dictionary<string, string> Panels = new Dictionary<string, string>
     {
         { "popup_Bank.containerMoney", "transactionAmountLabel currentBalanceLabel transactionTypeLabel depostToggle withdrawlToggle"
@@ -83,6 +91,10 @@ public static partial class SceneBuilder
         { "popup_draftPortfolio.draftPortfolioContainer", "blockEntryScrollView blockEntryTable" },
         { "popup_draftPortfolio.miniMarketboardContainer", "myInfScroller assetClassPopup sectorClassLabel sectorClassContainer searchInput searchButton" },
         { "popup_draftPortfolio.sectorClassContainer", "sectorClassTable sectorClassScroller" },
+        { "popup_contestPortfolio.sectorClassContainer", "sectorClassTable sectorClassScroller" },
+        { "popup_contestPortfolio.miniMarketboardContainer", "myInfScroller assetClassPopup sectorClass* searchInput searchButton" },
+        { "popup_contestPortfolio.stockInfo_container", "stockInfo_*" },
+        { "popup_contestPortfolio.contestPortfolio_container", "blockEntry*" },
     };
 
     // Panels the scene file holds hidden until the code shows them.
@@ -97,10 +109,12 @@ public static partial class SceneBuilder
     // The scene's one instance of each of these; a field of such a type points at it instead of a new child.
     static readonly List<Component> _shared = new List<Component>();
     static readonly List<Component> _toFill = new List<Component>();
+    static readonly Dictionary<string, GameObject> _prefabs = new Dictionary<string, GameObject>();
 
     public static void Build(string apiBase)
     {
         _shared.Clear();
+        _prefabs.Clear();
         _toFill.Clear();
         List<GameObject> roots = new List<GameObject> { BuildPools() };
         GameObject data = BuildDataSource(apiBase);
@@ -158,14 +172,16 @@ public static partial class SceneBuilder
             pool.poolId = PoolRows[i, 0];
             pool.poolSize = 5;
             pool.myPrefabs = new[] { prefab };
+            _prefabs[PoolRows[i, 0]] = prefab;
         }
         return overlord;
     }
 
     static GameObject BuildRow(string spec)
     {
+        string[] parts = spec.Split('+');
         bool onChild = spec.StartsWith("/");
-        Type type = FindType(spec.TrimStart('/'));
+        Type type = FindType(parts[0].TrimStart('/'));
         if (type == null)
             return null;
         GameObject row = new GameObject(type.Name);
@@ -174,6 +190,12 @@ public static partial class SceneBuilder
         Component c = Add(onChild ? Child(row.transform, type.Name) : row, type);
         if (c is UIButton)
             c.gameObject.AddComponent<BoxCollider>();
+        foreach (string extra in parts.Skip(1))
+        {
+            GameObject child = Child(row.transform, extra);
+            child.AddComponent<BoxCollider>().size = RowSize;
+            Add(child, FindType(extra));
+        }
         return row;
     }
 
@@ -243,9 +265,16 @@ public static partial class SceneBuilder
         string prefix = owner.GetType().Name + ".";
         foreach (KeyValuePair<string, string> p in Panels.Where(p => p.Key.StartsWith(prefix)))
         {
-            Transform panel = ObjectOf(owner.GetType().GetField(p.Key.Substring(prefix.Length)).GetValue(owner)).transform;
-            foreach (string field in p.Value.Split(' '))
-                ObjectOf(owner.GetType().GetField(field).GetValue(owner)).transform.SetParent(panel, false);
+            string panelField = p.Key.Substring(prefix.Length);
+            Transform panel = ObjectOf(owner.GetType().GetField(panelField).GetValue(owner)).transform;
+            string[] names = p.Value.Split(' ');
+            foreach (FieldInfo f in SceneFields(owner.GetType()))
+            {
+                Transform widget = (f.GetValue(owner) as Component)?.transform ?? (f.GetValue(owner) as GameObject)?.transform;
+                if (f.Name != panelField && widget != null && widget.parent == owner.transform
+                    && names.Any(n => n.EndsWith("*") ? f.Name.StartsWith(n.TrimEnd('*')) : f.Name == n))
+                    widget.SetParent(panel, false);
+            }
         }
     }
 
@@ -306,6 +335,8 @@ public static partial class SceneBuilder
             if (existing != null)
                 return existing;
         }
+        if (PrefabFields.TryGetValue(owner.GetType().Name + "." + name, out string prefabPool) && _prefabs.TryGetValue(prefabPool, out GameObject prefab))
+            return prefab;
         if (depth >= MaxDepth)
             return null;
 
