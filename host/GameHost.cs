@@ -161,6 +161,8 @@ public class GameHost
     string Set(string target, string field, string value)
     {
         Component widget = Widget<Component>(target, field);
+        if (widget is Behaviour b && !b.enabled)
+            return "ignored: " + target + "." + field + " is disabled";
         switch (widget)
         {
             case UIToggle toggle:

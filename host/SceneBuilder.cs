@@ -40,6 +40,23 @@ public static class SceneBuilder
         { "popup_contestChat.myInfScroller", "InviteFriendToContestEntry" },
     };
 
+    // Settings the scene gave some objects beyond their defaults.
+    static readonly Dictionary<string, Action<Component>> Settings = new Dictionary<string, Action<Component>>
+    {
+        { "popup_contests.liveToggle", c => ((UIToggle)c).group = 1 },
+        { "popup_contests.upcomingToggle", c => ((UIToggle)c).group = 1 },
+        { "popup_contests.historyToggle", c => ((UIToggle)c).group = 1 },
+        { "popup_Results.localPlayerResultsObject", c => ((ResultsEntry)c).isLocalUserEntry = true },
+    };
+
+    // GameObject fields that hold a sprite the code shows and hides: "Owner.field" -> sprite; hidden at first.
+    static readonly Dictionary<string, string> Sprites = new Dictionary<string, string>
+    {
+        { "ResultsEntry.diamondMedalObject", "medal_diamond" }, { "ResultsEntry.goldMedalObject", "medal_gold" },
+        { "ResultsEntry.silverMedalObject", "medal_silver" }, { "ResultsEntry.bronzeMedalObject", "medal_bronze" },
+        { "popup_contestChat.contestNotStartedContainer", "contest_not_started" },
+    };
+
     // Label and input fields whose code switches their collider (buttons always get one).
     static readonly string[] ColliderFields = { "popup_stockProfile.bodyLabel", "popup_contestChat.chatInput" };
 
@@ -247,12 +264,22 @@ public static class SceneBuilder
             return null;
 
         GameObject go = Child(owner.transform, name);
+        string key = owner.GetType().Name + "." + name;
+        if (type == typeof(GameObject) && Sprites.TryGetValue(key, out string sprite))
+        {
+            go.AddComponent<UISprite>().spriteName = sprite;
+            go.SetActive(false);
+        }
         if (type == typeof(GameObject))
             return go;
         if (type == typeof(Transform))
             return go.transform;
         Component c = go.AddComponent(type == typeof(Collider) ? typeof(BoxCollider) : type);
-        string key = owner.GetType().Name + "." + name;
+        if (Settings.TryGetValue(key, out Action<Component> set))
+            set(c);
+        // A slider's thumb is part of it in the scene.
+        if (c is UIProgressBar bar && bar.thumb == null)
+            bar.thumb = Child(go.transform, "thumb").transform;
         if (c is UIButton || ColliderFields.Contains(key))
             go.AddComponent<BoxCollider>();
         // As the scene set them: password inputs mask what is typed.

@@ -74,7 +74,7 @@ public static class ScreenPrinter
             case UIToggle toggle:
                 return " [toggle]: " + (toggle.value ? "on" : "off");
             case UISlider slider:
-                return " [slider]: " + Number(slider.value);
+                return " [slider" + (slider.enabled ? "" : " disabled") + "]: " + Number(slider.value);
             case UIProgressBar bar:
                 return " [progress]: " + Number(bar.value);
             case UIPopupList list:

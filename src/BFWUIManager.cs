@@ -144,6 +144,8 @@ public class BFWUIManager : MonoBehaviour
 				beginTransitionOut(thisDialog, instant);
 				break;
 			case dialogStates.Opening:
+			// A close while it leaves also undoes a reopen queued behind it (e.g. a wait text change).
+			case dialogStates.Closing:
 				queueAfterTransition(thisDialog, () => closeOpenDialog(dialog, instant));
 				break;
 		}

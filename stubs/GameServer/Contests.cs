@@ -94,6 +94,17 @@ namespace GameServer
             }
         }
 
+        // Joins a player with a random portfolio, as the game's join would (for tests until the game joins by itself).
+        public int JoinContest(string userName, int contestId, int teamId = 0, int entries = 1)
+        {
+            lock (_lock)
+            {
+                var u = FindUser(userName) ?? throw new InvalidOperationException("There is no user " + userName + ".");
+                try { return BotJoin(u, ContestById(contestId), teamId, entries).C.ContestantID; }
+                catch (ApiError e) { throw new InvalidOperationException(e.Message); }
+            }
+        }
+
         Contest NewContest(int type, int side, DateTime start, TimeSpan duration, decimal fee, string label)
         {
             start = start.AddTicks(-(start.Ticks % TimeSpan.TicksPerSecond));
@@ -277,7 +288,7 @@ namespace GameServer
             return e;
         }
 
-        void BotJoin(ServerUser b, Contest c)
+        Entry BotJoin(ServerUser b, Contest c, int team = -1, int entries = 1)
         {
             int side = c.Info.PortfolioTypeID.Value;
             var picks = _instruments.Values.OrderBy(_ => _rnd.Next()).Take(_rnd.Next(4, 7)).ToList();
@@ -289,8 +300,8 @@ namespace GameServer
                     Symbol = i.Info.Symbol, PortfolioTypeID = side == 3 ? _rnd.Next(1, 3) : side, SharesPercent = Math.Floor(90m / picks.Count)
                 }).ToList()
             };
-            int team = Enumerable.Range(0, c.Info.NumberTeams).OrderBy(k => c.Entries.Count(e => e.C.TeamID == k)).First();
-            Join(b, c, team, 1, p, null);
+            if (team < 0) team = Enumerable.Range(0, c.Info.NumberTeams).OrderBy(k => c.Entries.Count(e => e.C.TeamID == k)).First();
+            return Join(b, c, team, entries, p, null);
         }
 
         void BotsTrade(Contest c, double seconds)
@@ -430,10 +441,11 @@ namespace GameServer
                     new ContestTypeBase { ContestTypeID = 2, Name = "Best", Descritpion = "One entry each; the single best P&L takes all the entry fees." },
                     new ContestTypeBase { ContestTypeID = 3, Name = "Team", Descritpion = "Play for the red or the blue team; the team totals show who leads, and the best two P&Ls are paid." }
                 }, false);
-            // A null or 0 filter means any; contests take every asset class.
+            // A null or 0 filter means any; contests take every asset class. The lobby lists only
+            // contests that can still be entered (its rows count down to the start).
             On<req_GetContestList, resp_GetContestList>("/Contests/List", (q, u, r) =>
                 r.contests = _contests.Values.Select(c => c.Info)
-                    .Where(i => Matches(q.ContestTypeID, i.ContestTypeID) && Matches(q.AssetTypeID, i.AssetTypeID ?? q.AssetTypeID) && Matches(q.PortfolioTypeID, i.PortfolioTypeID))
+                    .Where(i => i.ContestStateID == NotStarted && Matches(q.ContestTypeID, i.ContestTypeID) && Matches(q.AssetTypeID, i.AssetTypeID ?? q.AssetTypeID) && Matches(q.PortfolioTypeID, i.PortfolioTypeID))
                     .OrderBy(i => i.StartTime).ThenBy(i => i.ScheduledContestID).ToList(), false);
             On<TelleDexRequestBase, MyContestsResponse>("/Contests/MyList", (q, u, r) =>
                 r.contests = _contests.Values.Where(c => EntryOf(c, u) != null).Select(c => Mine(c, EntryOf(c, u))).ToList());
