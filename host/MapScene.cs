@@ -70,6 +70,7 @@ public static partial class SceneBuilder
         { "PosAndSizePerDevice.iPadSize", new Vector3(1.2f, 1.2f, 1f) }, { "PosAndSizePerDevice.iPadPosition", new Vector3(0f, 1f, 0f) },
         { "PosAndSizePerDevice.StandAloneSize", Vector3.one },
         { "MarketboardPanel.spawnPoolName", "MarketboardStockEntry" },
+        { "localPlayerResultsObject.isLocalUserEntry", true },
     };
 
     static SceneBuilder()

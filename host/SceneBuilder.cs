@@ -49,6 +49,9 @@ public static partial class SceneBuilder
         { "popup_draftPortfolio.contestTypeLongSprite", "long" }, { "popup_draftPortfolio.contestTypeShortSprite", "short" },
         { "popup_draftPortfolio.contestTypeLongShortSprite", "longShort" },
         { "popup_draftPortfolio.joinButton", "joinButton" }, { "popup_draftPortfolio.saveButton", "saveButton" },
+        { "ResultsEntry.diamondMedalObject", "medal_diamond" }, { "ResultsEntry.goldMedalObject", "medal_gold" },
+        { "ResultsEntry.silverMedalObject", "medal_silver" }, { "ResultsEntry.bronzeMedalObject", "medal_bronze" },
+        { "popup_contestChat.contestNotStartedContainer", "contest_not_started" },
     };
 
     // "Owner.field" pointing at a prefab asset -> the pool whose prefab it is.
@@ -65,6 +68,7 @@ public static partial class SceneBuilder
     {
         { "popup_Bank.depostToggle", 1 }, { "popup_Bank.withdrawlToggle", 1 },
         { "popup_Bank.creditCardToggle", 2 }, { "popup_Bank.payPalToggle", 2 }, { "popup_Bank.chinaUnionPayToggle", 2 },
+        { "popup_contests.liveToggle", 3 }, { "popup_contests.upcomingToggle", 3 }, { "popup_contests.historyToggle", 3 },
     };
 
     // "Owner.field" of a popup list -> its items; the first is selected.
@@ -97,8 +101,9 @@ public static partial class SceneBuilder
         { "popup_contestPortfolio.contestPortfolio_container", "blockEntry*" },
     };
 
-    // Panels the scene file holds hidden until the code shows them.
-    static readonly string[] HiddenFields = { "popup_Bank.containerWithdrawal" };
+    // Objects the scene file holds hidden until the code shows them.
+    static readonly string[] HiddenFields = { "popup_Bank.containerWithdrawal", "ResultsEntry.diamondMedalObject", "ResultsEntry.goldMedalObject",
+        "ResultsEntry.silverMedalObject", "ResultsEntry.bronzeMedalObject", "popup_contestChat.contestNotStartedContainer" };
 
     // Two dialogs claim HUDGameTip; BFWUIManager keeps the last registration, and TipsController drives popup_Tips.
     static readonly string[] RegisterLast = { "popup_Tips" };
