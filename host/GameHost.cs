@@ -28,6 +28,8 @@ public class GameHost
     public void Start(HostOptions options)
     {
         _options = options;
+        // The phone's locale: the game formats money with the current culture and writes "$" in its own texts.
+        CultureInfo.DefaultThreadCurrentCulture = CultureInfo.CurrentCulture = new CultureInfo("en-US");
         EngineLoop.TargetFrameRate = options.FrameRate;
         if (options.PrefsFile != null)
             PlayerPrefs.FilePath = options.PrefsFile;

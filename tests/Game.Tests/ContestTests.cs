@@ -172,15 +172,15 @@ public class ContestTests : ServerTest
         string history = Toggle("history");
         Assert.Equal(new[] { "Classic Long Special" }, Labels(history, "contestNameLabel"));
         Assert.Contains("contestEntriesLabel: 2", history);
-        Assert.Contains("contestTopPrizeLabel: ¤6.66", history);
+        Assert.Contains("contestTopPrizeLabel: $6.66", history);
 
         Play("click ContestListEntry#1 button_enterContest");
         Tips();
         string results = Play("show");
         Assert.Equal(new[] { "2", "1" }, Labels(results, "rankLabel"));
         Assert.Equal(new[] { "alice", "Bottie" }, Labels(results, "userNameLabel"));
-        Assert.Equal(new[] { "¤6.66", "¤10.00" }, Labels(results, "winningsLabel"));
-        Assert.Equal(new[] { "¤0.00", "¤0.00" }, Labels(results, "PnLLabel"));
+        Assert.Equal(new[] { "$6.66", "$10.00" }, Labels(results, "winningsLabel"));
+        Assert.Equal(new[] { "$0.00", "$0.00" }, Labels(results, "PnLLabel"));
         Assert.Equal(new[] { "silverMedalObject [sprite]: medal_silver" }, results.Split('\n').Select(l => l.Trim()).Where(l => l.Contains("medal_")));
     }
 
