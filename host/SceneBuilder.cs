@@ -40,6 +40,14 @@ public static class SceneBuilder
         { "popup_contestChat.myInfScroller", "InviteFriendToContestEntry" },
     };
 
+    // "Owner.field" -> the owner's GameObject field that holds it in the scene, so it shows and hides with it.
+    static readonly Dictionary<string, string> Containers = new Dictionary<string, string>
+    {
+        { "popup_contestChat.myInfScroller", "inviteFriendsContainer" }, { "popup_contestChat.chatEntryScrollView", "chatContainer" },
+        { "popup_contestChat.chatEntryTable", "chatContainer" }, { "popup_contestChat.chatInput", "chatContainer" },
+        { "popup_contestChat.sendChatMessageButton", "chatContainer" },
+    };
+
     // Label and input fields whose code switches their collider (buttons always get one).
     static readonly string[] ColliderFields = { "popup_stockProfile.bodyLabel", "popup_contestChat.chatInput" };
 
@@ -191,6 +199,12 @@ public static class SceneBuilder
             {
                 f.SetValue(owner, Make(t, f.Name, owner, depth));
             }
+        }
+        foreach (KeyValuePair<string, string> p in Containers.Where(p => p.Key.StartsWith(owner.GetType().Name + ".")))
+        {
+            object item = owner.GetType().GetField(p.Key.Substring(p.Key.IndexOf('.') + 1)).GetValue(owner);
+            Transform box = ((GameObject)owner.GetType().GetField(p.Value).GetValue(owner)).transform;
+            (item is GameObject go ? go.transform : ((Component)item).transform).SetParent(box, false);
         }
     }
 

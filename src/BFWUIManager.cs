@@ -144,6 +144,9 @@ public class BFWUIManager : MonoBehaviour
 				beginTransitionOut(thisDialog, instant);
 				break;
 			case dialogStates.Opening:
+			case dialogStates.Closing:
+				// While closing, a show queued behind that close (closeDialogThenShowWait) runs
+				// first, and this close then takes it away again.
 				queueAfterTransition(thisDialog, () => closeOpenDialog(dialog, instant));
 				break;
 		}

@@ -227,7 +227,9 @@ public class NotificationsListEntry
                         popup_Results.singleton.currentContest = myContest;
                         BFWUIManager.singleton.closeDialogThenOpenDialog(BFWUIManager.uiDialogs.HUDNotifications, BFWUIManager.uiDialogs.HUDContestResults, false);
                     }
-                    else if (myContest.UserContestantInfo == null || myContest.UserContestantInfo.PlayerId != GameDataSource._userDataManager.LocalUser.UserId)
+                    // Every Contest gets a contestant of the local user, so entry is told by the
+                    // local My Contests cache.
+                    else if (GameDataSource._contestDataManager.Contests.GetContestById(contestId) == null)
                     {
                         popup_contestPreview.singleton.currentContest = myContest;
                         popup_contests.singleton.setPageType(popup_contests.contestPageTypes.Lobby);

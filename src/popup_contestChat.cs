@@ -607,13 +607,13 @@ public class popup_contestChat : UIDialog {
 
         switch( response.CurrentOperationName ) {
             case OperationName.GetLatestMessagesAndEvents:
-                // A reply this dialog did not request is dropped.
-                if( !this.messageFetcher.isWaitingForResponse )
+                resp_MessagesAndEvents responseObject = response.ResponseObject as resp_MessagesAndEvents;
+                // A reply this dialog did not request is dropped, as is one for another chat (the
+                // repository's general poll asks for chat 0).
+                if( !this.messageFetcher.isWaitingForResponse || responseObject.ChatID != (int)(this.currentContest.ChatID ?? 0) )
                     return;
                 this.messageFetcher.isWaitingForResponse = false;
                 this.messageFetcher.nextFetchTime = Time.time + 5f;
-
-                resp_MessagesAndEvents responseObject = response.ResponseObject as resp_MessagesAndEvents;
 
                 if( responseObject.MessageList.Count == 0 )
                     return;
