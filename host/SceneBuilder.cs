@@ -99,6 +99,8 @@ public static partial class SceneBuilder
         { "popup_contestPortfolio.miniMarketboardContainer", "myInfScroller assetClassPopup sectorClass* searchInput searchButton" },
         { "popup_contestPortfolio.stockInfo_container", "stockInfo_*" },
         { "popup_contestPortfolio.contestPortfolio_container", "blockEntry*" },
+        { "popup_contestChat.inviteFriendsContainer", "myInfScroller" },
+        { "popup_contestChat.chatContainer", "chatEntryScrollView chatEntryTable chatInput sendChatMessageButton" },
     };
 
     // Objects the scene file holds hidden until the code shows them.
