@@ -101,6 +101,9 @@ public static partial class SceneBuilder
         { "popup_contestPortfolio.contestPortfolio_container", "blockEntry*" },
         { "popup_contestChat.inviteFriendsContainer", "myInfScroller" },
         { "popup_contestChat.chatContainer", "chatEntryScrollView chatEntryTable chatInput sendChatMessageButton" },
+        { "popup_contestChat.recordsContainer", "recordsContainer_*" },
+        { "popup_contestChat.recordsContainer_Records", "recordsEntryTable recordsEntryScrollView" },
+        { "popup_contestChat.recordsContainer_Summary", "summaryEntryTable summaryEntryScrollView" },
     };
 
     // Objects the scene file holds hidden until the code shows them.
