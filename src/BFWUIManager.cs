@@ -96,6 +96,7 @@ public class BFWUIManager : MonoBehaviour
 			yield return StartCoroutine(SpawnPoolOverlord.singleton.generateSpawnPools());
 		SaveGameController.initSaveGameController();
 		TipsController.initTipsController();
+		TipsController.loadTips();
 
 		// The login dialog logs saved credentials in by itself.
 		bool hasCredentials = !string.IsNullOrEmpty(SaveGameController.getSaveGameDataStringValue("LoggedInUserName"))

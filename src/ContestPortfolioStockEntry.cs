@@ -75,7 +75,7 @@ public class ContestPortfolioStockEntry : MonoBehaviour
 
         // Percent P&L against traded value, e.g. 50 on 1000 gives 5.00%; zero traded value shows 0
         // rather than dividing by zero.
-        decimal pAndLPercent = (myHolding.TradedValue == 0) ? 0 : (pAndL/(myHolding.TradedValue)) * 100;
+        decimal pAndLPercent = (myHolding.TradedValue == 0) ? 0 : (pAndL/System.Math.Abs(myHolding.TradedValue)) * 100;
         pAndLPercentLabel.color = GameDataSource.singleton.getPNLColor(pAndLPercent);
         pAndLPercentLabel.text = pAndLPercent.ToString("0.00") + "%";
 

@@ -237,7 +237,7 @@ public class NotificationsListEntry
                     }
                     else
                     {
-                        popup_contestChat.singleton.currentContest = myContest;
+                        popup_contestChat.singleton.currentContest = GameDataSource._contestDataManager.Contests.GetContestById(contestId);
                         BFWUIManager.singleton.closeDialogThenOpenDialog(BFWUIManager.uiDialogs.HUDNotifications, BFWUIManager.uiDialogs.HUDContestChat, false);
                     }
                 }

@@ -73,5 +73,10 @@ public class popup_Leaderboard : UIDialog
         activeLeaderboardEntries.Add(newPoolEntry);
         newPoolEntry.GetComponent<LeaderboardEntry>().initEntry(entryNum);
     } //End addPoolEntry
+
+    public void button_Back()
+    {
+        BFWUIManager.singleton.closeDialogThenOpenDialog(myDialogType, BFWUIManager.uiDialogs.HUDMapHUD);
+    }
     #endregion
 }

@@ -178,8 +178,9 @@ public class popup_Results : UIDialog {
 			
 			int	test1 = thisCon.LastRank;
 			
-			// LastRank is one-based, as the entries' medal values 1 to 3 expect.
-			int	modifiedRank = test1;
+			// LastRank is one-based; entries receive it zero-based, e.g. rank 1 becomes 0, so ranks 1
+			// to 4 show diamond, gold, silver and bronze.
+			int	modifiedRank = test1 - 1;
 			
 			if (currentPlayer.PlayerId == GameDataSource._repository.UserId) {
 				

@@ -598,10 +598,12 @@ public class popup_contestChat : UIDialog {
     private void HandleChatDataReady( OperationResponsePackage response ) {
         // Replies that arrive after polling stops are ignored. A reply carrying errors returns
         // before isWaitingForResponse is cleared, so polling stays paused until start or stop
-        // watching resets it.
+        // watching resets it; a refused send resumes the polling it put off.
         if( !this.messageFetcher.isFetching )
             return;
         if( !string.IsNullOrEmpty( response.Errors ) ) {
+            if( response.CurrentOperationName == OperationName.SendChatMessage )
+                this.messageFetcher.nextFetchTime = 0f;
             return;
         }
 

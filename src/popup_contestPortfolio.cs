@@ -499,7 +499,7 @@ public class popup_contestPortfolio : UIDialog
 	
 	public void button_coverAll()
 	{
-		doTransaction (1, stockInfo_sharesToPurchase);
+		doTransaction (1, Math.Abs (stockInfo_portHoldingOpen.Shares));
 	}
 	
 	public void button_coverSome()

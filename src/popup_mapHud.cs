@@ -201,6 +201,7 @@ public class popup_mapHud : UIDialog
 	public void button_draftPortfolios()
 	{
 		closeHamburgerMenu();
+		popup_portfolioBook.singleton.selectedContest = null;
 		BFWUIManager.singleton.closeDialogThenOpenDialog(myDialogType, BFWUIManager.uiDialogs.HUDPortfolioBookPopup);
 	}
 	

@@ -94,6 +94,8 @@ public class AccountTests : ServerTest
         StartGame();
         Assert.True(RunUntil(() => UI.isDialogOpen(BFWUIManager.uiDialogs.HUDMapHUD) && GameHost.IsIdle()));
         Assert.Contains("userNameLabel: dave", Host.Show());
+        // The tips seen at the first start stay seen.
+        Assert.Equal(new[] { "popup_mapHud" }, Headings());
     }
 
     [Fact]

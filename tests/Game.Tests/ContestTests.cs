@@ -181,7 +181,7 @@ public class ContestTests : ServerTest
         Assert.Equal(new[] { "alice", "Bottie" }, Labels(results, "userNameLabel"));
         Assert.Equal(new[] { "$6.66", "$10.00" }, Labels(results, "winningsLabel"));
         Assert.Equal(new[] { "$0.00", "$0.00" }, Labels(results, "PnLLabel"));
-        Assert.Equal(new[] { "silverMedalObject [sprite]: medal_silver" }, results.Split('\n').Select(l => l.Trim()).Where(l => l.Contains("medal_")));
+        Assert.Equal(new[] { "goldMedalObject [sprite]: medal_gold" }, results.Split('\n').Select(l => l.Trim()).Where(l => l.Contains("medal_")));
     }
 
     [Fact]

@@ -185,6 +185,8 @@ public class MapTests : ServerTest
         Assert.Equal("popup_shareSellingConfirmation", Headings()[0]);
         Play("click popup_shareSellingConfirmation button_Yes");
         Assert.Equal(new[] { "popup_Leaderboard" }, Headings());
+        Play("click popup_Leaderboard button_Back");
+        Assert.Equal(new[] { "popup_mapHud" }, Headings());
     }
 
     [Fact]

@@ -83,6 +83,9 @@ public class PortfolioTests : ServerTest
         Play("click popup_contestChat button_Back", "set popup_contests upcomingToggle true", "click popup_contests checkbox_toggleUpcoming");
         Assert.Contains("contestNameLabel: " + Special, Play("show"));
         Assert.Contains("userCashAmountLabel: 90", Play("click popup_contests button_Back", "show"));
+        // The hub's book holds every portfolio again: its Back leads home.
+        Play("click popup_mapHud button_draftPortfolios", "click popup_portfolioBook button_Back");
+        Assert.True(UI.isDialogOpen(BFWUIManager.uiDialogs.HUDMapHUD));
     }
 
     [Fact]

@@ -142,6 +142,11 @@ public class SocialTests : ServerTest
         Assert.True(Shows("chatBodyLabel: how are you"));
         string[] lines = Host.Show().Split('\n').Where(l => l.Contains("chatBodyLabel")).Select(l => l.Trim()).ToArray();
         Assert.Equal(new[] { "chatBodyLabel: hi alice", "chatBodyLabel: hello bob", "chatBodyLabel: how are you" }, lines);
+
+        // The server refuses an empty line; polling goes on.
+        Play("click popup_contestChat button_submitNewChatLine");
+        bob.Say(chat, "bye");
+        Assert.True(Shows("chatBodyLabel: bye"));
     }
 
     [Fact]
@@ -171,6 +176,14 @@ public class SocialTests : ServerTest
         Play("click popup_okDialog button_ok", "click NotificationsListEntry#1 button_viewEntry");
         Assert.Equal("popup_contestPreview", Headings().First());
         Assert.Contains("contestNameLabel: Classic Long Special", Host.Show());
+
+        // An invitation to a contest already entered opens its room with alice's entry.
+        pal.Tell(me.Id, InviteTo(mine, start, "pam"));
+        Tap("click popup_contestPreview button_Back", "click popup_contests button_Back");
+        Assert.True(Shows("notificationsCountLabel: 2"));
+        Tap("click popup_mapHud button_Notifications");
+        Play(Open("pam says"), "click popup_contestChat button_Portfolio");
+        Assert.Equal("popup_draftPortfolio", Headings().First());
     }
 
     [Fact]

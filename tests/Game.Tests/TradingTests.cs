@@ -97,6 +97,7 @@ public class TradingTests : LiveContestTest
         Assert.Equal(Cash(aapl.Instrument.Price), Label(screen, "AAPL", "lastSaleLabel"));
         Assert.Equal(aapl.Instrument.PercentChangeSinceClosing.ToString("0.00") + "%", Label(screen, "AAPL", "percentChangeLabel"));
         Assert.Contains("returnLabel: " + Cash(Me.CalculatePotentialPnL()), screen);
+        Assert.Equal(Me.CurrentHoldingsCalculator.GetHolding("MSFT").GetPercentPnL().ToString("0.00") + "%", Label(screen, "MSFT", "pAndLPercentLabel"));
     }
 
     [Fact]
@@ -133,6 +134,8 @@ public class TradingTests : LiveContestTest
         Assert.Equal((msft - 1).ToString(), Label(screen, "MSFT", "sharesLabel"));
         // The rebuilt blocks hold only the open positions.
         Assert.Equal(1, Lines(screen).Count(l => l.StartsWith("- ContestPortfolioStockEntry")));
+        screen = Play("click " + Row(screen, "MSFT") + " button_AddStock", "click popup_contestPortfolio button_coverAll", "show");
+        Assert.Null(Row(screen, "MSFT"));
     }
 
     [Fact]
@@ -271,6 +274,7 @@ public class TradingRulesTests : LiveContestTest
         GameDataSource._instruments.UpdateInstrumentPrice("AAPL", p + 1, p);
         GameDataSource._instruments.UpdateInstrumentPrice("MSFT", q - 1, q);
         Assert.Equal((6m, 2m), (Me.CurrentHoldingsCalculator.GetHolding("AAPL").GetPnL(), Me.CurrentHoldingsCalculator.GetHolding("MSFT").GetPnL()));
+        Assert.Equal(200m / (2 * q), Me.CurrentHoldingsCalculator.GetHolding("MSFT").GetPercentPnL());
         Assert.Equal(8m, Me.CalculatePotentialPnL());
 
         // Covering the rest drops the holding with its escrow; the server refuses a sale of more than is held.

@@ -66,7 +66,7 @@ namespace TelleDex.DataModel.TransactionClasses
 			try {
 				// Dividing by a zero TradedValue throws DivideByZeroException for decimal, which
 				// lands in the catch and yields 0; a null Instrument is caught the same way.
-				return (Shares * Instrument.Price - TradedValue) * 100m / TradedValue;
+				return (Shares * Instrument.Price - TradedValue) * 100m / System.Math.Abs (TradedValue);
 			} catch {
 				UnityEngine.Debug.LogError ("--- GetPercentPnL: Failed to calculate.");
 				return 0m;
