@@ -109,9 +109,14 @@ public class GameHost
             throw new CommandError(mb.GetType().Name + " has no method " + method + (count == 0 ? " without arguments" : " with one argument"));
         object[] args = count == 0 ? null : new[] { Convert(arg, m.GetParameters()[0].ParameterType) };
 
-        FieldInfo buttonField = WiredButton(mb.GetType(), method);
-        if (buttonField != null && buttonField.GetValue(mb) is UIButton button && button != null && IsDisabled(button))
-            return "tap ignored: " + target + "." + buttonField.Name + " is disabled";
+        FieldInfo wiredField = WiredField(mb.GetType(), method);
+        object value = wiredField?.GetValue(mb);
+        GameObject wired = value as GameObject ?? (value as Component)?.gameObject;
+        if (wired != null && !wired.activeInHierarchy)
+            return "tap ignored: " + target + "." + wiredField.Name + " is hidden";
+        UIButton button = wired?.GetComponent<UIButton>();
+        if (button != null && IsDisabled(button))
+            return "tap ignored: " + target + "." + wiredField.Name + " is disabled";
 
         string result = "";
         try
@@ -128,14 +133,17 @@ public class GameHost
         return Settle(result);
     }
 
-    // The UIButton field a tap on METHOD goes through: button_accountSecurity_Done <-> accountSecurityDoneButton.
-    static FieldInfo WiredButton(Type type, string method)
+    // The field whose object is wired to METHOD: the scene's row for it, else the UIButton field of the same name
+    // (button_accountSecurity_Done <-> accountSecurityDoneButton).
+    static FieldInfo WiredField(Type type, string method)
     {
         string key = Key(method);
         if (key.StartsWith("button"))
             key = key.Substring(6);
         for (Type t = type; t != null && t != typeof(MonoBehaviour); t = t.BaseType)
         {
+            if (SceneBuilder.WiredFields.TryGetValue(t.Name + "." + method, out string wired))
+                return t.GetField(wired, AnyInstance | BindingFlags.DeclaredOnly);
             foreach (FieldInfo f in t.GetFields(AnyInstance | BindingFlags.DeclaredOnly))
             {
                 string name = Key(f.Name);
@@ -162,6 +170,14 @@ public class GameHost
 
     string Set(string target, string field, string value)
     {
+        // A plain public field (bool, number, text), as the inspector sets it.
+        MonoBehaviour mb = FindTarget(target);
+        FieldInfo plain = mb.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public);
+        if (plain != null && (plain.FieldType.IsPrimitive || plain.FieldType == typeof(string)))
+        {
+            plain.SetValue(mb, Convert(value, plain.FieldType));
+            return Settle("");
+        }
         Component widget = Widget<Component>(target, field);
         if (widget is Behaviour b && !b.enabled)
             return "ignored: " + target + "." + field + " is disabled";

@@ -23,7 +23,7 @@ public static partial class SceneBuilder
         { "UI Root/Device layouts", "PosAndSizePerDeviceTester" },
         { "UI Root/Loading ticks", "TickLoadingBar" },
         { "UI Root/dialog_loading/Stock ticker", "MarketboardPanel" },
-        { "Services", "ApplicationSuspendWatcher HelpshiftManager" },
+        { "Services", "ApplicationSuspendWatcher HelpshiftManager IAPSystemTester" },
     };
 
     // Buildings on the ground (y -2): name, x, the popup_mapHud overlay over it, the dialog a tap opens
@@ -70,7 +70,7 @@ public static partial class SceneBuilder
         { "PosAndSizePerDevice.iPadSize", new Vector3(1.2f, 1.2f, 1f) }, { "PosAndSizePerDevice.iPadPosition", new Vector3(0f, 1f, 0f) },
         { "PosAndSizePerDevice.StandAloneSize", Vector3.one },
         { "MarketboardPanel.spawnPoolName", "MarketboardStockEntry" },
-        { "localPlayerResultsObject.isLocalUserEntry", true },
+        { "localPlayerResultsObject.isLocalUserEntry", true }, { "IAPSystemTester.initSystem", true },
     };
 
     static SceneBuilder()

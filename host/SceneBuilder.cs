@@ -78,6 +78,17 @@ public static partial class SceneBuilder
         { "popup_Bank.creditCardYearList", "2026 2027 2028 2029 2030 2031 2032" },
     };
 
+    // "Owner.method" -> the owner's field whose object is wired to the method, where it is no UIButton of the method's
+    // name: a tap on that button runs the method, a popup list runs it when its value changes.
+    public static readonly Dictionary<string, string> WiredFields = new Dictionary<string, string>
+    {
+        { "popup_contestPreview.button_enterContest", "joinContestButton" }, { "popup_draftPortfolio.button_Join", "joinButton" },
+        { "popup_contestChat.button_InviteFriends", "inviteFriendsButton" },
+        { "popup_draftPortfolio.popup_AssetClassUpdated", "assetClassPopup" }, { "popup_contestPortfolio.popup_AssetClassUpdated", "assetClassPopup" },
+        { "popup_Marketboard.popup_AssetClassUpdated", "assetClassPopup" }, { "popup_Marketboard.popup_SectorClassUpdated", "sectorClassPopup" },
+        { "popup_contests.popup_ContestTypeChanged", "contestTypePopup" }, { "popup_contests.popup_TradingTypeChanged", "tradingTypesPopup" },
+    };
+
     // "Owner.panel" -> the owner's fields whose objects sit inside that panel, so hiding the panel hides them
     // ("x*" = the fields whose names start with x).
     static readonly Dictionary<string, string> Panels = new Dictionary<string, string>
@@ -104,6 +115,10 @@ public static partial class SceneBuilder
         { "popup_contestChat.recordsContainer", "recordsContainer_*" },
         { "popup_contestChat.recordsContainer_Records", "recordsEntryTable recordsEntryScrollView" },
         { "popup_contestChat.recordsContainer_Summary", "summaryEntryTable summaryEntryScrollView" },
+        { "NotificationsListEntry.styleContest", "contest_*" }, { "NotificationsListEntry.styleUser", "user_label_info" },
+        { "NotificationsListEntry.styleNews", "news_label_info" }, { "NotificationsListEntry.styleChat", "chat_label_info" },
+        { "popup_contests.footerLobby", "winningLabel contestsLabel entriesLabel portfoliosLabel winningValueLabel contestsValueLabel"
+            + " entriesValueLabel portfoliosValueLabel" },
     };
 
     // Objects the scene file holds hidden until the code shows them.
@@ -370,6 +385,9 @@ public static partial class SceneBuilder
             list.items.AddRange(items.Split(' '));
             list.value = list.items[0];
         }
+        string handler = WiredFields.FirstOrDefault(w => w.Key.Split('.')[0] + "." + w.Value == key).Key;
+        if (c is UIPopupList popup && handler != null)
+            popup.onChange = (Action)Delegate.CreateDelegate(typeof(Action), owner, handler.Split('.')[1]);
         if (c is UIButton || ColliderFields.Contains(key))
             go.AddComponent<BoxCollider>();
         if (c is UIProgressBar bar)

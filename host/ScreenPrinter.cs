@@ -1,5 +1,5 @@
 // The renderer's stand-in: prints what a player would see, the open dialogs top first, each with its
-// active widgets in hierarchy order and the rows of its tables and grids in display order.
+// active widgets in hierarchy order and the rows of its tables and grids in display order, then the city map.
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
@@ -13,13 +13,24 @@ public static class ScreenPrinter
         StringBuilder sb = new StringBuilder();
         BFWUIManager ui = BFWUIManager.singleton;
         if (ui == null || ui.dialogStack.Count == 0)
-            return "(no dialog open)\n";
+            return "(no dialog open)\n" + Map();
         foreach (UIDialog dialog in ui.dialogStack)
         {
             sb.Append(dialog.GetType().Name).Append('\n');
             Children(dialog.transform, 1, sb);
         }
-        return sb.ToString();
+        return sb.Append(Map()).ToString();
+    }
+
+    // The city map behind the dialogs: the x of the camera the cycle sits on, the clock, the sky's colour and the lights.
+    static string Map()
+    {
+        MapDayNightCycle cycle = GameHost.ActiveInstances("MapDayNightCycle").FirstOrDefault() as MapDayNightCycle;
+        if (cycle == null)
+            return "";
+        Color sky = cycle.skySprite.color;
+        return string.Format(CultureInfo.InvariantCulture, "map: camera x {0:0.0}, time {1:0.00} h, sky ({2:0.00}, {3:0.00}, {4:0.00}), lights {5}\n",
+            cycle.transform.position.x, cycle.currentTime, sky.r, sky.g, sky.b, cycle.lightsCamera.enabled ? "on" : "off");
     }
 
     static void Children(Transform parent, int indent, StringBuilder sb)

@@ -1,5 +1,5 @@
 // Small working replacement of NGUI's UIInput and UIPopupList: text entry and drop-down state, with the
-// text an input would show; no keyboard, no drop-down drawing.
+// text an input would show, and a list's change callback; no keyboard, no drop-down drawing.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -75,12 +75,21 @@ public class UIInput : MonoBehaviour
 public class UIPopupList : UIWidgetContainer
 {
     public List<string> items = new List<string>();
+    // The method the scene wires to the list (NGUI: a list of EventDelegates); runs when the value becomes another item.
+    public System.Action onChange;
     [SerializeField] string _selected;
 
     public string value
     {
         get { return _selected; }
-        set { _selected = value; }
+        set
+        {
+            if (value == _selected)
+                return;
+            _selected = value;
+            if (onChange != null)
+                onChange();
+        }
     }
 
     public void AddItem(string text)

@@ -1,7 +1,8 @@
 // Stand-in for the game's Facebook wrapper (the Facebook SDK and its sign-in service cannot be had here).
 // Sign-in succeeds only when a Facebook id is set (environment variable GAME_FACEBOOK_ID, or FacebookId);
 // the friend picker returns the ids that GAME_FACEBOOK_FRIENDS (comma separated) or FriendIds lists.
-// Results reach the caller's object through SendMessage, a frame later, as the SDK's callbacks would.
+// Results reach the caller's object through SendMessage, a frame later, as the SDK's callbacks would. The session
+// outlives the game, as the SDK's does on the device: the signed-in state is kept in PlayerPrefs.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -17,7 +18,11 @@ public class SocialFacebookManager : MonoBehaviour
     // No picture can be fetched here.
     public Texture2D tempUserPhoto;
 
-    private bool _loggedIn;
+    private bool _loggedIn
+    {
+        get { return PlayerPrefs.GetInt("FacebookSession") == 1; }
+        set { PlayerPrefs.SetInt("FacebookSession", value ? 1 : 0); }
+    }
 
     void Awake()
     {

@@ -57,6 +57,7 @@ public class AccountTests : ServerTest
         StartAtWelcome();
         string info = Play("click popup_Welcome button_SignUp", "show");
         Assert.DoesNotContain("accountSecurityPasswordInput", info); // one panel at a time
+        Assert.Equal("tap ignored: popup_signUp.accountSecurityDoneButton is hidden", Play("click popup_signUp button_accountSecurity_Done"));
         string security = Play("type popup_signUp userNameInput bob", "type popup_signUp userEmailInput bob@example.com",
             "click popup_signUp button_accountInfo_Next", "set popup_signUp readTOSToggle true",
             "type popup_signUp accountSecurityPasswordInput secret1", "type popup_signUp accountSecurityPasswordConfirmInput secret2",

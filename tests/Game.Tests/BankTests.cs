@@ -54,20 +54,13 @@ public class BankTests : ServerTest
     public void Tester_flags_change_the_local_catalog_and_the_save_is_loaded_after_a_restart()
     {
         StartAtWelcome();
-        IAPSystemTester tester = new GameObject("IAPSystemTester").AddComponent<IAPSystemTester>();
-        tester.IAPServerIDToAdjust = "PORTFOLIO_SLOT";
-        tester.setIDStockToThis = 3;
-        tester.serverUpgradeIDToUnlock = "SLOT_GOLD";
-        tester.initSystem = tester.doTest = tester.saveIAPDataNow = true;
-        Host.RunUntilIdle();
+        Assert.True(IAPController.IAPSystemInitialized);
+        Play("set IAPSystemTester IAPServerIDToAdjust PORTFOLIO_SLOT", "set IAPSystemTester setIDStockToThis 3",
+            "set IAPSystemTester serverUpgradeIDToUnlock SLOT_GOLD", "set IAPSystemTester doTest true", "set IAPSystemTester saveIAPDataNow true");
 
         // A second start: a fresh engine and statics, the same PlayerPrefs file.
-        EngineLoop.Reset();
-        IAPController.IAPSystemInitialized = SaveGameController.saveGameSystemInitialized = false;
-        PlayerPrefs.FilePath = PrefsFile;
+        ResetEngine();
         StartAtWelcome();
-        new GameObject("IAPSystemTester").AddComponent<IAPSystemTester>().initSystem = true;
-        Host.RunUntilIdle();
         IAPEntry slot = IAPController.getIapEntryByServerId("PORTFOLIO_SLOT");
         Assert.Equal(3, slot.currentStock);
         Assert.Equal(new[] { false, true }, slot.IAPUpgradeList.Select(u => u.upgradePurchased));

@@ -66,8 +66,11 @@ public class ContestTests : ServerTest
     public void Lobby_lists_the_servers_contests_by_contest_type_and_trading_type()
     {
         SignUp("alice");
+        Open("button_myContests");
+        Play("click popup_contests button_Back");
         string lobby = Open("button_Contests");
         Assert.Contains("contestPageTitleLabel: Contest Lobby", lobby);
+        Assert.DoesNotContain("winningLabel", lobby);
         Assert.NotEmpty(Labels(lobby, "contestNameLabel"));
         Assert.All(Labels(lobby, "contestNameLabel"), n => Assert.StartsWith("Classic ", n));
         Assert.All(Labels(lobby, "contestLiveInLabel"), t => Assert.Matches(@"^0:00:\d\d:\d\d$", t));
@@ -92,6 +95,7 @@ public class ContestTests : ServerTest
         Assert.Contains("Everyone trades for themselves", preview);
         Assert.Contains("enteredContestTimesLabel: 0/3", preview);
         Assert.Contains("joinContestButton [button disabled]", preview);
+        Assert.StartsWith("tap ignored", Play("click popup_contestPreview button_enterContest"));
 
         preview = Play("set popup_contestPreview entryCountSlider 0.67", "click popup_contestPreview slider_entryCount_Updated", "show");
         Assert.Contains("enteredContestTimesLabel: 2/3", preview);

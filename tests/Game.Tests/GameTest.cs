@@ -69,7 +69,7 @@ public abstract class GameTest : IDisposable
     // The open dialogs as `show` prints them, top first.
     protected string[] Headings()
     {
-        return Host.Show().Split('\n').Where(l => l.Length > 0 && l[0] != ' ').ToArray();
+        return Host.Show().Split('\n').Where(l => l.Length > 0 && l[0] != ' ' && !l.StartsWith("map: ")).ToArray();
     }
 
     public virtual void Dispose()

@@ -72,6 +72,7 @@ public class MapTests : ServerTest
         // 200 pixels to the left move the camera 2 units to the right, over several physics steps.
         float[] seen = Drag(-200);
         Assert.Equal(2f, MapCamera.position.x);
+        Assert.Matches(@"\nmap: camera x 2\.0, time \d+\.\d\d h, sky \(0\.\d\d, 0\.\d\d, 0\.\d\d\), lights off$", Play("show"));
         Assert.Contains(seen, x => x > 0f && x < 2f);
         Drag(100);
         Assert.Equal(1f, MapCamera.position.x, 3);

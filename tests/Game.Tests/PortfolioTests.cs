@@ -47,6 +47,11 @@ public class PortfolioTests : ServerTest
         Play("click TradingTypeEntry#2 button_Press");
         Assert.Equal(new[] { "SPY", "QQQ", "DIA" }, Lines("stockSymbolLabel: "));
         Play("click MarketboardStockEntry#1 button_selectStockEntry");
+        // Reopened, the mini marketboard is back at All.
+        Play("click DraftPortfolioBlockEntry button_addEntry", "click popup_draftPortfolio button_Search",
+            "type popup_draftPortfolio searchInput g", "click popup_draftPortfolio input_searchSubmit");
+        Assert.Equal(new[] { "GOOG", "GS", "GBPUSD", "GOLD" }, Lines("stockSymbolLabel: "));
+        Play("click popup_draftPortfolio button_miniMarketboard_Cancel");
         Slide(1, "0.8");
         Slide(3, "0.4");
         Assert.Contains("Really remove Microsoft", Play("click DraftPortfolioStockEntry#2 button_deleteStock", "show"));

@@ -192,6 +192,14 @@ public class SocialTests : ServerTest
         Play("click popup_Friends button_addFacebookFriends");
         Assert.True(RunUntil(() => GameHost.IsIdle() && fay.Inbox().Count == 1));
         Assert.Equal(UserNotification.GenerateTransferMessage(GameDataSource._repository.UserId, "alice"), fay.Inbox()[0]);
+
+        // The Facebook session outlives the game: after a restart the invite goes out again.
+        UnityEngine.PlayerPrefs.Save();
+        ResetEngine();
+        StartGame();
+        Assert.True(RunUntil(() => UI.isDialogOpen(BFWUIManager.uiDialogs.HUDMapHUD) && GameHost.IsIdle()));
+        Play("click popup_mapHud button_Friends", "click popup_Friends button_addFacebookFriends");
+        Assert.True(RunUntil(() => GameHost.IsIdle() && fay.Inbox().Count == 2));
     }
 
     [Fact]
@@ -222,7 +230,8 @@ public class SocialTests : ServerTest
         Tap("click popup_mapHud button_Notifications");
         Play(Open("about to start"));
         Assert.Equal("popup_contestChat", Headings().First());
-        Tap("click popup_contestChat button_Back", "click popup_contests button_Back", "click popup_mapHud button_Notifications");
+        // Reused rows show only their own style's label.
+        Assert.DoesNotContain("user_label_info", Tap("click popup_contestChat button_Back", "click popup_contests button_Back", "click popup_mapHud button_Notifications"));
         Tap(Open("just ended"));
         Assert.Equal("popup_Results", Headings().First());
     }
