@@ -18,7 +18,7 @@ public class SocialFacebookManager : MonoBehaviour
     // No picture can be fetched here.
     public Texture2D tempUserPhoto;
 
-    private bool _loggedIn
+    private bool LoggedIn
     {
         get { return PlayerPrefs.GetInt("FacebookSession") == 1; }
         set { PlayerPrefs.SetInt("FacebookSession", value ? 1 : 0); }
@@ -31,29 +31,29 @@ public class SocialFacebookManager : MonoBehaviour
 
     public void facebookLogin(GameObject callbackTarget = null)
     {
-        _loggedIn = !string.IsNullOrEmpty(FacebookId);
-        StartCoroutine(reply(callbackTarget, _loggedIn ? "facebookConnected" : "facebookConnectFailed", null));
+        LoggedIn = !string.IsNullOrEmpty(FacebookId);
+        StartCoroutine(reply(callbackTarget, LoggedIn ? "facebookConnected" : "facebookConnectFailed", null));
     }
 
     public void facebookLogout()
     {
-        _loggedIn = false;
+        LoggedIn = false;
     }
 
     public void facebookIsSessionValid(Action<bool> callback)
     {
-        callback(_loggedIn);
+        callback(LoggedIn);
     }
 
     public string getFacebookUserId()
     {
-        return _loggedIn ? FacebookId : null;
+        return LoggedIn ? FacebookId : null;
     }
 
     public void inviteFacebookFriends(GameObject callbackTarget)
     {
         List<string> friends = new List<string>();
-        if (_loggedIn && !string.IsNullOrEmpty(FriendIds))
+        if (LoggedIn && !string.IsNullOrEmpty(FriendIds))
         {
             foreach (string id in FriendIds.Split(','))
             {
