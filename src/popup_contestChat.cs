@@ -338,7 +338,7 @@ public class popup_contestChat : UIDialog {
 
     /// <summary>
     /// Clears all rows and resets both the chat cursor and the poll timer. This makes the next
-    /// FixedUpdate refetch the full chat history at once.
+    /// FixedUpdate refetch the full chat history at once, or as soon as a pending fetch answers.
     /// </summary>
     public void button_Refresh( ) {
         this.clearDisplayedData();
@@ -582,6 +582,7 @@ public class popup_contestChat : UIDialog {
     }
     private void requestChatMessages() {
         this.messageFetcher.isWaitingForResponse = true;
+        this.requestedAfterId = this.lastChatReceivedId;
 
         Dictionary<string, object> parameters = new Dictionary<string, object>();
         {
@@ -596,14 +597,17 @@ public class popup_contestChat : UIDialog {
     }
 
     private void HandleChatDataReady( OperationResponsePackage response ) {
-        // Replies that arrive after polling stops are ignored. A reply carrying errors returns
-        // before isWaitingForResponse is cleared, so polling stays paused until start or stop
-        // watching resets it; a refused send resumes the polling it put off.
+        // Replies that arrive after polling stops are ignored. A failed fetch clears the wait and
+        // polls again after the usual 5 seconds; a refused send resumes the polling it put off.
         if( !this.messageFetcher.isFetching )
             return;
         if( !string.IsNullOrEmpty( response.Errors ) ) {
             if( response.CurrentOperationName == OperationName.SendChatMessage )
                 this.messageFetcher.nextFetchTime = 0f;
+            else if( response.CurrentOperationName == OperationName.GetLatestMessagesAndEvents && this.messageFetcher.isWaitingForResponse ) {
+                this.messageFetcher.isWaitingForResponse = false;
+                this.messageFetcher.nextFetchTime = Time.time + 5f;
+            }
             return;
         }
 
@@ -617,6 +621,11 @@ public class popup_contestChat : UIDialog {
                 this.messageFetcher.isWaitingForResponse = false;
                 this.messageFetcher.nextFetchTime = Time.time + 5f;
 
+                // A refresh reset the cursor after this request went out; fetch again from it.
+                if( this.requestedAfterId != this.lastChatReceivedId ) {
+                    this.messageFetcher.nextFetchTime = 0f;
+                    return;
+                }
                 if( responseObject.MessageList.Count == 0 )
                     return;
                 this.populateChatEntries( responseObject.MessageList );
@@ -627,7 +636,7 @@ public class popup_contestChat : UIDialog {
         }
     }
 
-    private long lastChatReceivedId;
+    private long lastChatReceivedId, requestedAfterId;
     private bool chatEntryIsGrey;
 
     public GameObject recordsContainer_Records;

@@ -481,8 +481,7 @@ public class popup_contests : UIDialog {
         {
             LastUpdate = System.DateTime.Now;
             // Lobby contests come from the server each time; the callback rebuilds the list only
-            // on success, so a failed call leaves the wait dialog open and the previous rows
-            // cleared.
+            // on success; a failed call closes the wait dialog and shows the error.
             GameDataSource._serverProxy.GetContestList(curentContestType.ContestTypeID, 0, (int?)currentPortfolioType,
                               delegate(resp_GetContestList response)
                               {
@@ -496,6 +495,10 @@ public class popup_contests : UIDialog {
                                       }
                                       doPopulateContests();
 
+                                  }
+                                  else
+                                  {
+                                      BFWUIManager.singleton.closeDialogThenShowOk(BFWUIManager.uiDialogs.commonWaitPopup, "Contests Unavailable", "Unable to load contests. Error: " + response.errors);
                                   }
                               }
                      );

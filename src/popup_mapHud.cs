@@ -89,6 +89,7 @@ public class popup_mapHud : UIDialog
 	{
 		GameDataSource._bankingDataManager.DataReady -= HandleUserOperationResponse;
 		GameDataSource._userDataManager.DataReady -= HandleUserOperationResponse;
+		GameDataSource._instrumentsDataManager.DataReady -= HandleUserOperationResponse;
 		
 		base.transitionOutCompleted ();
 	}
@@ -166,6 +167,10 @@ public class popup_mapHud : UIDialog
 				
 				// can we show a tip?
 				TipsController.showTipIfUnseen("WelcomeTip", "CityTip", null);
+			}
+			else
+			{
+				BFWUIManager.singleton.closeDialogThenShowOk(BFWUIManager.uiDialogs.commonWaitPopup, "Prices Unavailable", "Unable to get the latest instrument prices. Error: " + response.Errors);
 			}
 			break;
 		case OperationName.BankingSummary:

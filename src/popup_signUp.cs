@@ -181,8 +181,6 @@ public class popup_signUp : UIDialog
 	void userRegistrationCompleted(bool isSuccess, string errors)
 	{
 		GameDataSource._userDataManager.DataReady -= HandleUserOperationResponse;
-		SaveGameController.updateSaveGameEntry("LoggedInUserName", userName);
-		SaveGameController.updateSaveGameEntry("LoggedInUserPassword", userPassword);
 		
 		
 		if (isSuccess == false)
@@ -192,6 +190,9 @@ public class popup_signUp : UIDialog
 		}
 		else
 		{
+			SaveGameController.updateSaveGameEntry("LoggedInUserName", userName);
+			SaveGameController.updateSaveGameEntry("LoggedInUserPassword", userPassword);
+			
 			CrittercismAndroid.SetUsername(GameDataSource._userDataManager.LocalUser.UserId.ToString());
 			
 			hideAllContainers();

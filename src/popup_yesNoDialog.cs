@@ -28,7 +28,7 @@ public class popup_yesNoDialog : UIDialog {
     /// </summary>
     public override void transitionOutCompleted()
     {
-        if (commandTarget != null && completionCommand != string.Empty) {
+        if (commandTarget != null && !string.IsNullOrEmpty(completionCommand)) {
             commandTarget.SendMessage(completionCommand);
         }
         

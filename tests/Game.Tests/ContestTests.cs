@@ -79,6 +79,11 @@ public class ContestTests : ServerTest
             "set popup_contests tradingTypesPopup Short", "click popup_contests popup_TradingTypeChanged", "show");
         Assert.NotEmpty(Labels(lobby, "contestNameLabel"));
         Assert.All(Labels(lobby, "contestNameLabel"), n => Assert.StartsWith("Team Short ", n));
+
+        // With the server gone the list fails: the wait closes and the error shows.
+        Server.Stop();
+        Assert.Contains("okTitleLabel: Contests Unavailable", Play("click popup_contests button_Refresh", "show"));
+        Assert.Equal(new[] { "popup_okDialog", "popup_contests" }, Headings());
     }
 
     [Fact]

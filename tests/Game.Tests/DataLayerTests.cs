@@ -125,4 +125,16 @@ public class DataLayerTests : GameTest
         Assert.Equal(new[] { "popup_Tips", "popup_mapHud" }, Headings());
         Assert.Contains("tipsTitleLabel: Welcome!", Host.Show());
     }
+
+    [Fact]
+    public void Hub_closes_the_price_wait_and_shows_the_error_when_the_prices_fail()
+    {
+        StartAtWelcome();
+        UI.closeDialogThenOpenDialog(BFWUIManager.uiDialogs.welcomeDialog, BFWUIManager.uiDialogs.HUDMapHUD);
+        Host.RunUntilIdle();
+        GameDataSource._instrumentsDataManager.RequestOperationAction(OperationName.GetMarketData);
+        Host.RunUntilIdle();
+        Assert.Equal(new[] { "popup_okDialog", "popup_mapHud" }, Headings());
+        Assert.Contains("okTitleLabel: Prices Unavailable", Host.Show());
+    }
 }

@@ -147,6 +147,16 @@ public class SocialTests : ServerTest
         Play("click popup_contestChat button_submitNewChatLine");
         bob.Say(chat, "bye");
         Assert.True(Shows("chatBodyLabel: bye"));
+
+        // A fetch that fails while the server is out of reach; polling goes on once it is back.
+        string api = TelleDex.Server.ServerProxy.API_BASE;
+        TelleDex.Server.ServerProxy.API_BASE = "http://127.0.0.1:9";
+        popup_contestChat.singleton.messageFetcher.nextFetchTime = 0f;
+        Assert.True(RunUntil(() => popup_contestChat.singleton.messageFetcher.isWaitingForResponse));
+        Host.RunUntilIdle();
+        TelleDex.Server.ServerProxy.API_BASE = api;
+        bob.Say(chat, "back again");
+        Assert.True(Shows("chatBodyLabel: back again"));
     }
 
     [Fact]
