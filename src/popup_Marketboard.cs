@@ -366,14 +366,13 @@ public class popup_Marketboard : UIDialog {
 		int quantity = Convert.ToInt32 (quantityLabel.text);
 		
 		// transType 1 is sent by the buy and cover buttons, 2 by the sell buttons and 3 by the short
-		// buttons; the asset class is always sent as Equity.
-		ITransaction transaction = new Transaction(GameDataSource._repository.UserId, currentContest.ContestId, AssetClass.Equity, transType, instSymbol, quantity);
+		// buttons; the asset class is the selected instrument's own.
+		ITransaction transaction = new Transaction(GameDataSource._repository.UserId, currentContest.ContestId, currentInstrument.AssetClassType, transType, instSymbol, quantity);
 		
 		Dictionary<string, object> operationArgs = new Dictionary<string, object>();
 		operationArgs.Add("transaction", transaction);
 		
-		// A handler is added on every transaction and never removed here, so repeated trades stack
-		// up subscriptions.
+		// A handler is added on every transaction and removed again when its result arrives.
 		GameDataSource._contestDataManager.DataReady += HandleContestOperationResponse;
 		GameDataSource._contestDataManager.RequestOperationAction(OperationName.ExecuteTransaction, operationArgs);
 	}
@@ -385,6 +384,7 @@ public class popup_Marketboard : UIDialog {
 		switch (operation)
 		{   
 		case OperationName.ExecuteTransaction:
+			GameDataSource._contestDataManager.DataReady -= HandleContestOperationResponse;
 			BFWUIManager.singleton.closeOpenDialog(BFWUIManager.uiDialogs.commonWaitPopup, false);
 			
 			if (!String.IsNullOrEmpty(response.Errors))

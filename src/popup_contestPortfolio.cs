@@ -456,6 +456,8 @@ public class popup_contestPortfolio : UIDialog
 
 	public void button_cancelBuyStock()
 	{
+		stockIsBeingPurchased = false;
+
 		stockInfo_container.SetActive (false);
 		contestPortfolio_container.SetActive (true);
 	}
@@ -559,8 +561,7 @@ public class popup_contestPortfolio : UIDialog
 	{
 		stockInfo_sharesToPurchase --;
 		
-		// The quantity never goes below 1 with the buttons. Typed input can still set 0 or a
-		// negative number.
+		// The quantity never goes below 1 with the buttons, nor with typed input.
 		if (stockInfo_sharesToPurchase == 0)
 		{
 			stockInfo_sharesToPurchase = 1;
@@ -590,6 +591,13 @@ public class popup_contestPortfolio : UIDialog
 		}
 
 		lastEnteredInputValue = System.Convert.ToInt32 (newValue);
+
+		// A typed 0 or negative number is raised to 1, as the subtract button does.
+		if (lastEnteredInputValue < 1)
+		{
+			lastEnteredInputValue = 1;
+			stockInfo_quantityInput.value = lastEnteredInputValue.ToString ();
+		}
 		
 		stockInfo_sharesToPurchase = lastEnteredInputValue;
 		

@@ -462,10 +462,9 @@ public class popup_contestPreview : UIDialog
 	
 	private void updateCostNotifyLabel(int entryCount)
 	{
-		// The fee is truncated to a whole number before multiplying, so a fee of 2.5 with 3
-		// entries shows $6, not $7.5.
-		int newCost = (int)currentContest.EntryFee * entryCount;
-		contestCostNotifyLabel.text = "By tapping \"Enter Contest\" I agree to have $" + newCost + " deducted from my account.";
+		// The fee keeps its fraction, so a fee of 2.5 with 3 entries shows $7.5.
+		decimal newCost = currentContest.EntryFee * entryCount;
+		contestCostNotifyLabel.text = "By tapping \"Enter Contest\" I agree to have $" + newCost.ToString("0.##") + " deducted from my account.";
 	}
 	// End entry slider functions
 }

@@ -235,7 +235,8 @@ public class popup_draftPortfolio : UIDialog
             var preBranchPortfolio = TelleDex.DataModel.PortfolioData.DraftPortfolio.CreateServerPortfolioFromClientDraftPorfolio(openedPortfolio);
             GameDataSource._serverProxy.UpdateContestPortfolio(preBranchPortfolio, currentContest.ContestantID, response =>
             {
-                // The wait dialog is not closed on either path here.
+                // The wait dialog is closed first so any error dialog is shown on its own.
+                BFWUIManager.singleton.closeOpenDialog(BFWUIManager.uiDialogs.commonWaitPopup, false);
                 if (!string.IsNullOrEmpty(response.errors))
                 {
                     BFWUIManager.singleton.showOkDialog("Portfolio Save Error", "Error saving portfolio: " + response.errors, string.Empty, null);
@@ -392,7 +393,7 @@ public class popup_draftPortfolio : UIDialog
 
     public void button_Trashcan()
     {
-        deletePortfolioConfirmed();
+        BFWUIManager.singleton.showYesNoDialog("Delete Portfolio", "Really delete the portfolio " + openedPortfolio.DraftPortfolioName + "?", "deletePortfolioConfirmed", string.Empty, this.gameObject, false);
     }
 
     public void deletePortfolioConfirmed()
@@ -417,6 +418,8 @@ public class popup_draftPortfolio : UIDialog
         if (!string.IsNullOrEmpty(responsePackage.Errors) &&
             BFWUIManager.singleton.isDialogOpen(BFWUIManager.uiDialogs.commonWaitPopup))
         {
+            GameDataSource._PortfolioDataManager.DataReady -= HandleDataReady;
+            BFWUIManager.singleton.closeOpenDialog(BFWUIManager.uiDialogs.commonWaitPopup, false);
             BFWUIManager.singleton.showOkDialog("Oops", "Something went wrong... error is: " + responsePackage.Errors, string.Empty, null);
             return;
         }

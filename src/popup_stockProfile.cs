@@ -2,6 +2,7 @@ using UnityEngine;
 
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 
 using TelleDex.DataModel.InstrumentData;
 using TelleDex.Server;
@@ -212,11 +213,12 @@ public class popup_stockProfile : UIDialog
     /// strings in the order open, high, low, close, open time, close time, volume.
     /// </summary>
     public void onChartData(JSONObject json, string interval) {
-        // On a null or non-list reply the chart is left as it was and the wait dialog is not
-        // closed.
-        if (json == null) return;
-        List<JSONObject> resultList = json.list;
-        if (resultList == null) return;
+        // On a null or non-list reply the chart is left as it was and the wait dialog is closed.
+        List<JSONObject> resultList = json == null? null: json.list;
+        if (resultList == null) {
+            BFWUIManager.singleton.closeOpenDialog(BFWUIManager.uiDialogs.commonWaitPopup, false);
+            return;
+        }
         chartData = new List<ChartBarRecord>();
         
         dataInterval = interval;
@@ -236,11 +238,11 @@ public class popup_stockProfile : UIDialog
             if (entryList.Count < 7) continue;
             
             ChartBarRecord thisRecord = new ChartBarRecord();
-            thisRecord.Open = Convert.ToDouble(entryList[0].str);
-            thisRecord.High = Convert.ToDouble(entryList[1].str);
-            thisRecord.Low = Convert.ToDouble(entryList[2].str);
-            thisRecord.Close = Convert.ToDouble(entryList[3].str);
-            thisRecord.Volume = Convert.ToDouble(entryList[6].str);
+            thisRecord.Open = Convert.ToDouble(entryList[0].str, CultureInfo.InvariantCulture);
+            thisRecord.High = Convert.ToDouble(entryList[1].str, CultureInfo.InvariantCulture);
+            thisRecord.Low = Convert.ToDouble(entryList[2].str, CultureInfo.InvariantCulture);
+            thisRecord.Close = Convert.ToDouble(entryList[3].str, CultureInfo.InvariantCulture);
+            thisRecord.Volume = Convert.ToDouble(entryList[6].str, CultureInfo.InvariantCulture);
             thisRecord.BarOpenTime = entryList[4].str;
             thisRecord.BarCloseTime = entryList[5].str;
             
@@ -309,7 +311,7 @@ public class popup_stockProfile : UIDialog
         double xaxis = 620; //static axis lineX
 
         // Draws the vertical axis line at the right edge of the chart.
-        placeVBar(xaxis, 120, chartH / 2);
+        placeVBar(xaxis, 120, chartH);
 
         // Five notches split the chart height into quarters; each step moves 55 px and a quarter
         // of yrange in value, starting at lowbound.
@@ -348,11 +350,11 @@ public class popup_stockProfile : UIDialog
         inUsePoolObjects.Add(tmpObj);
         tmpObj.transform.parent = chartObject.transform;
         
-        // PlaceObject instantiates a copy of the pooled object, and that copy is what ends up on
-        // screen.
-        GameObject thisLine = PlaceObject( centerX, centerY, tmpObj, barscale);
+        // The pooled object itself is what ends up on screen.
+        tmpObj.transform.localScale = barscale;
+        tmpObj.transform.localPosition = new Vector3((float)centerX, (float)centerY, 0.0f);
         
-        return thisLine;
+        return tmpObj;
     }
 
     private GameObject placeHBar(double centerX, double centerY, double width) {
@@ -368,9 +370,10 @@ public class popup_stockProfile : UIDialog
         var labelObject = labelPrefabPool.getObjFromPool();
         labelObject.transform.parent = chartObject.transform;
         inUsePoolObjects.Add(labelObject);
-        GameObject thisCont = PlaceObject(x + axisNotchLength + axisLabelOffset, y, labelObject, Vector3.one);
+        labelObject.transform.localScale = Vector3.one;
+        labelObject.transform.localPosition = new Vector3((float)(x + axisNotchLength + axisLabelOffset), (float)y, 0.0f);
         
-        UILabel thisLabel = thisCont.GetComponentInChildren<UILabel>();
+        UILabel thisLabel = labelObject.GetComponentInChildren<UILabel>();
         if (thisLabel != null) {
             // Format example: 1234.5 shows as "1,234.50" and 0.12345 as "0.1235".
             thisLabel.text = measure.ToString("#,#0.00##");

@@ -85,7 +85,7 @@ public class ContestTests : ServerTest
     public void Preview_shows_rules_fee_and_contestants_and_the_entry_count_gates_Enter()
     {
         Server.State.AddComputerPlayer("Bottie", Server.State.AddContest(1, 1, DateTime.Now.AddMinutes(5), TimeSpan.FromMinutes(5), 10m));
-        Server.State.AddContest(2, 1, DateTime.Now.AddMinutes(5), TimeSpan.FromMinutes(5), 25m);
+        Server.State.AddContest(2, 1, DateTime.Now.AddMinutes(5), TimeSpan.FromMinutes(5), 2.5m);
         SignUp("alice");
         string lobby = Open("button_Contests");
         string preview = Play("click " + Row(lobby, "ContestListEntry", "Classic Long Special") + " button_enterContest", "show");
@@ -111,7 +111,7 @@ public class ContestTests : ServerTest
         preview = Play("show");
         Assert.Contains("entryCountSlider [slider disabled]", preview);
         Assert.Contains("enteredContestTimesLabel: 1/1", preview);
-        Assert.Contains("have $25 deducted", preview);
+        Assert.Contains("contestCostNotifyLabel: By tapping \"Enter Contest\" I agree to have $2.5 deducted", preview);
         Assert.DoesNotContain("[button disabled]", preview);
     }
 

@@ -72,7 +72,9 @@ public class PortfolioTests : ServerTest
         NewDraft("carol", "Short");
         Play("click popup_draftPortfolio button_Save", "click popup_draftPortfolio button_Back",
             "click popup_portfolioBook button_draftPortfolio", "click popup_portfolioBook button_createType_Long");
-        string book = Play("click popup_draftPortfolio button_Trashcan", "show");
+        Assert.Contains("yesNoBodyLabel: Really delete the portfolio New Portfolio?", Play("click popup_draftPortfolio button_Trashcan", "show"));
+        Assert.True(UI.isDialogOpen(BFWUIManager.uiDialogs.HUDDraftPortfolio));
+        string book = Play("click popup_yesNoDialog button_yes", "show");
         Assert.True(UI.isDialogOpen(BFWUIManager.uiDialogs.HUDPortfolioBookPopup));
         Assert.Contains("savedPortfolioCountLabel: 1", book);
         Assert.Contains("shortIcon [sprite]", book);
@@ -110,6 +112,36 @@ public class PortfolioTests : ServerTest
         Play("click popup_contestChat button_Portfolio");
         Assert.Equal(new[] { "AAPL", "MSFT", "GOOG", "KO" }, Lines("stockSymbolLabel: "));
         Assert.Equal(new[] { "10%", "10%", "10%", "20%" }, Lines("moneyPercentLabel: "));
+    }
+
+    // Saving on the way back after the contest has started shows the server's refusal alone, with no
+    // wait dialog left under it.
+    [Fact]
+    public void Entered_portfolio_saved_after_the_start_shows_the_refusal()
+    {
+        SignUp("ivan");
+        DateTime start = DateTime.Now.AddSeconds(5);
+        Server.State.Enter("ivan", Server.State.AddContest(1, 1, start, TimeSpan.FromMinutes(5)), ("AAPL", 20m), ("MSFT", 20m), ("GOOG", 20m), ("INTC", 20m));
+        Play("click popup_mapHud button_myContests", "set popup_contests upcomingToggle true", "click popup_contests checkbox_toggleUpcoming",
+            "click ContestListEntry#1 button_enterContest", "click popup_contestChat button_Portfolio",
+            "click DraftPortfolioStockEntry#4 button_deleteStock", "click popup_yesNoDialog button_yes");
+        Assert.True(RunUntil(() => DateTime.Now >= start));
+        Assert.Contains("Error saving portfolio: The contest has already started.", Play("click popup_draftPortfolio button_Back", "click popup_yesNoDialog button_yes", "show"));
+        Play("click popup_okDialog button_ok");
+        Assert.False(UI.isDialogOpen(BFWUIManager.uiDialogs.commonWaitPopup));
+    }
+
+    // A draft deleted meanwhile on another device can't be saved: the server's refusal shows alone.
+    [Fact]
+    public void Refused_save_shows_the_error_alone()
+    {
+        NewDraft("judy", "Long");
+        GameDataSource._serverProxy.GetData(TelleDex.Common.OperationName.DeleteDraftPortfolio,
+            new TelleDex.ApiModels.IDRequest { ID = popup_draftPortfolio.singleton.openedPortfolio.DraftPortfolioId }, (op, r) => { });
+        Host.RunUntilIdle();
+        Assert.Contains("okBodyLabel: Something went wrong... error is: You have no portfolio", Play("click popup_draftPortfolio button_Save", "show"));
+        Play("click popup_okDialog button_ok");
+        Assert.False(UI.isDialogOpen(BFWUIManager.uiDialogs.commonWaitPopup));
     }
 
     // Each stock gets its percent of the budget as cash and the whole shares that cash buys now;

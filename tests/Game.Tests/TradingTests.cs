@@ -1,6 +1,7 @@
 extern alias server;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using TelleDex.ApiModels;
 using TelleDex.Common;
@@ -197,15 +198,15 @@ public class TradingTests : LiveContestTest
         Assert.Contains("bodyLabel: Apple Inc. (AAPL) designs and sells computers", screen);
         Assert.Contains("UILabel: 5 Minute Intra Day Chart", screen);
         Assert.Contains("yearOrDayButtonLabel: Long Term", screen);
-        // 80 bars of three lines, the axis and five notches; each line is a copy of its pooled object, both under the chart.
+        // 80 bars of three lines, the axis and five notches, each line a pooled object of its own.
         GameObject chart = popup_stockProfile.singleton.chartObject;
-        Assert.Equal(2 * (3 * 80 + 6), chart.GetComponentsInChildren<UISprite>().Length);
+        Assert.Equal(3 * 80 + 6, chart.GetComponentsInChildren<UISprite>().Length);
 
         screen = Play("click popup_stockProfile button_Year", "show");
         Assert.Equal(new[] { "popup_stockProfile", "popup_Marketboard" }, Headings());
         Assert.Contains("UILabel: Daily Change Chart", screen);
         Assert.Contains("yearOrDayButtonLabel: Day", screen);
-        Assert.Equal(2 * (3 * 80 + 6), chart.GetComponentsInChildren<UISprite>().Length);
+        Assert.Equal(3 * 80 + 6, chart.GetComponentsInChildren<UISprite>().Length);
         Play("click popup_stockProfile button_ok");
         Assert.Equal(new[] { "popup_Marketboard" }, Headings());
     }
@@ -247,6 +248,28 @@ public class TradingRulesTests : LiveContestTest
     {
         IHolding h = Me.CurrentHoldingsCalculator.GetHolding(symbol);
         return h == null ? (0, 0m, 0m) : (h.Shares, h.TradedValue, h.Escrow);
+    }
+
+    // Under a comma-decimal culture the chart reads the rows alike: its axis spans the price.
+    [Fact]
+    public void Stock_chart_reads_prices_under_a_comma_decimal_culture()
+    {
+        SignUp("alice");
+        CultureInfo culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+        try
+        {
+            popup_stockProfile.openDialog("AAPL", AssetClass.Equity, "Apple Inc.");
+            Host.RunUntilIdle();
+            double[] notches = popup_stockProfile.singleton.chartObject.GetComponentsInChildren<UILabel>()
+                .Where(l => double.TryParse(l.text, out _)).Select(l => double.Parse(l.text)).ToArray();
+            Assert.Equal(5, notches.Length);
+            Assert.InRange((double)GameDataSource._instruments.GetInstrumentPrice("AAPL"), notches.Min(), notches.Max());
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+        }
     }
 
     [Fact]
