@@ -30,9 +30,9 @@ public class ChatListEntry : MonoBehaviour {
 
         GameDataSource._playersDataManager.getPlayers(new List<int> { inChat.FromUserID }, delegate (OperationResponseStatus status, List<IPlayer> players)
         {
-            // Find returns null if the sender is missing from the reply, and reading PlayerImage
-            // from that throws.
-            Texture2D tempPic = players.Find(s => s.PlayerId == inChat.FromUserID).PlayerImage;
+            // Find returns null if the sender is missing from the reply; the default photo is used then.
+            IPlayer sender = players.Find(s => s.PlayerId == inChat.FromUserID);
+            Texture2D tempPic = (sender != null ? sender.PlayerImage : null);
             userPhotoTexture.mainTexture = (tempPic ?? GameDataSource.singleton.defaultUserPhoto);
             return;
         }

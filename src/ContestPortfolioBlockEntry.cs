@@ -32,7 +32,7 @@ public class ContestPortfolioBlockEntry : MonoBehaviour
     public void initEntry(UITable inTable, DraftPortfolioType inType)
     {
 
-        // Starts at 1 so the first added row is named "2"; names only serve table ordering.
+        // Starts at 1 so the first added row is named "00002"; names only serve table ordering.
         entryCount = 1;
 
         resetTableOnNewEntry = inTable;
@@ -83,14 +83,14 @@ public class ContestPortfolioBlockEntry : MonoBehaviour
         newPoolEntry.transform.parent = table.transform;
         newPoolEntry.transform.localScale = Vector3.one;
         newPoolEntry.transform.localPosition = Vector3.zero;
-        newPoolEntry.name = entryCount.ToString();
+        newPoolEntry.name = entryCount.ToString("D5");
 
         activeStockEntries.Add(newPoolEntry);
         
         newPoolEntry.GetComponent<ContestPortfolioStockEntry>().initEntry(inHolding, this);
 
-        // The add button is renamed "999999" so the alphabetic sort keeps it after the numbered
-        // rows.
+        // Row names are zero-padded so the alphabetic sort keeps them in the order added; the add
+        // button is renamed "999999" so it stays after them.
         table.sorting = UITable.Sorting.Custom;
         addEntryButton.name = "999999";
         table.sorting = UITable.Sorting.Alphabetic;

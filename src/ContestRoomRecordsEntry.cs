@@ -43,9 +43,8 @@ public class ContestRoomRecordsEntry : MonoBehaviour
         {
             priceLabel.text += ".00";
         }
-        // Splits the time's default string on spaces; date and time fields depend on the current
-        // culture putting a space between them.
-        string[] formattedTime = inTransaction.TimePosted.ToString().Split(' ');
+        // The current culture's short date and long time, the two halves of its default string.
+        string[] formattedTime = { inTransaction.TimePosted.Value.ToString("d"), inTransaction.TimePosted.Value.ToString("T") };
         sharesLabel.text = inTransaction.Shares.ToString();
         tradedValueLabel.text = EquationHelper.formatCashValue(inTransaction.Amount);
         dateLabel.text = formattedTime[0];

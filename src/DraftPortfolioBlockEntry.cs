@@ -29,7 +29,7 @@ public class DraftPortfolioBlockEntry : MonoBehaviour
     public void initEntry(UITable inTable, DraftPortfolioType inType)
     {
 
-        // Starts at 1 so row names begin at "2" and the add button follows them.
+        // Starts at 1 so row names begin at "00002" and the add button follows them.
         entryCount = 1;
 
         resetTableOnNewEntry = inTable;
@@ -90,16 +90,16 @@ public class DraftPortfolioBlockEntry : MonoBehaviour
         newPoolEntry.transform.parent = table.transform;
         newPoolEntry.transform.localScale = Vector3.one;
         newPoolEntry.transform.localPosition = Vector3.zero;
-        newPoolEntry.name = entryCount.ToString();
+        newPoolEntry.name = entryCount.ToString("D5");
 
         activeStockEntries.Add(newPoolEntry);
         
         newPoolEntry.GetComponent<DraftPortfolioStockEntry>().initEntry(inInstrument, this);
 
         table.sorting = UITable.Sorting.Custom;
-        // The add button is named one past the last row so the table places it last; names above 9
-        // sort as text only if Custom compares them that way.
-        addEntryButton.name = (entryCount + 1).ToString();
+        // The add button is named one past the last row so the table places it last; the names are
+        // zero-padded because Custom with no comparison sorts them as text.
+        addEntryButton.name = (entryCount + 1).ToString("D5");
         table.Reposition();
 		resetTableOnNewEntry.Reposition();
     }

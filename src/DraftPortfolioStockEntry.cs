@@ -33,8 +33,8 @@ public class DraftPortfolioStockEntry : MonoBehaviour
     {
         get
         {
-            // "#.##" prints a zero change as an empty string plus "%".
-            return instrument.PercentChangeSinceClosing.ToString("#.##") + "%";
+            // "0.##" keeps the zero before the point, so no change reads "0%".
+            return instrument.PercentChangeSinceClosing.ToString("0.##") + "%";
         }
     }
 

@@ -118,6 +118,13 @@ public class InfiniteScroller : MonoBehaviour {
         } else {
             ceilIndex = displayIndexes.Count;
         }
+        // Cells that scrolling rekeyed off the first screen go back to the pool; the loop below
+        // places the first screen again.
+        foreach (int key in new List<int>(objectForIndexList.Keys)) {
+            if (key < 0 || key >= ceilIndex) {
+                cullCellAtIndex(key);
+            }
+        }
 
         float validWidth = 0f;
         Vector3 pCenter = Vector3.zero;

@@ -15,8 +15,7 @@ public class InviteFriendToContestEntry : MonoBehaviour
     public UISprite inactiveSprite;
 
     /// <summary>
-    /// Selection is not reset by initEntry, so a reused row can show unselected while still flagged
-    /// selected.
+    /// Reset by initEntry with the sprites, so a reused row starts unselected.
     /// </summary>
     private bool isSelected = false;
 
@@ -25,6 +24,7 @@ public class InviteFriendToContestEntry : MonoBehaviour
     public void initEntry(IPlayer inPlayer)
     {
         myUser = inPlayer;
+        isSelected = false;
 
         userNameLabel.text = inPlayer.PlayerUserName;
 

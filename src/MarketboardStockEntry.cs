@@ -145,9 +145,9 @@ public class MarketboardStockEntry : MonoBehaviour {
 				setElementAlpha(1.0f);
 			}
         } else {
-			// With neither portfolio dialog open, alpha is left as it was, so a dimmed reused
-			// entry stays dimmed until one of those dialogs sets it again.
+			// With neither portfolio dialog open, every entry is selectable and fully shown.
 			isSelectable = true;	
+			setElementAlpha(1.0f);
 		}
 
 		// Stored last, so the instrument the buttons read always matches the row just drawn.

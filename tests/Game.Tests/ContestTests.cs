@@ -1,6 +1,7 @@
 extern alias server;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using server::GameServer;
 using TelleDex.ApiModels;
@@ -151,8 +152,20 @@ public class ContestTests : ServerTest
         Assert.Contains("contestNotStartedContainer [sprite]", room);
         Assert.Contains("recordsEntryTable [0 rows]", room);
 
-        Assert.True(RunUntil(() => Host.Show().Contains("ContestRoomRecordsEntry#1")));
-        room = Play("wait 0", "show");
+        // On a 12-hour clock each record keeps its AM or PM.
+        CultureInfo culture = CultureInfo.CurrentCulture, twelveHour = (CultureInfo)CultureInfo.InvariantCulture.Clone();
+        twelveHour.DateTimeFormat.LongTimePattern = "h:mm:ss tt";
+        CultureInfo.CurrentCulture = twelveHour;
+        try
+        {
+            Assert.True(RunUntil(() => Host.Show().Contains("ContestRoomRecordsEntry#1")));
+            room = Play("wait 0", "show");
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+        }
+        Assert.All(Labels(room, "timeStampLabel"), t => Assert.Matches(" [AP]M$", t));
         Assert.StartsWith("popup_contestChat", room);
         Assert.Contains("contestEndsIn: ENDS IN", room);
         Assert.DoesNotContain("contestNotStartedContainer", room);

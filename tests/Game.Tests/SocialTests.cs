@@ -160,6 +160,11 @@ public class SocialTests : ServerTest
         me.Join(mine);
         pal.Befriend(me.Id);
         OpenUpcomingRoom();
+        // A row selected before a Cancel comes back unselected from the pool, which hands out its five
+        // rows in turn; a tap then selects it again.
+        Play("click popup_contestChat button_InviteFriends", "click InviteFriendToContestEntry#1 button_selectFriend", "click popup_contestChat button_InviteFriends_Cancel");
+        for (int i = 0; i < 4; i++)
+            Play("click popup_contestChat button_InviteFriends", "click popup_contestChat button_InviteFriends_Cancel");
         Play("click popup_contestChat button_InviteFriends", "click InviteFriendToContestEntry#1 button_selectFriend", "click popup_contestChat button_InviteFriends_Invite");
         Assert.Contains("okTitleLabel: Friends Invited!", Host.Show());
         Assert.StartsWith("@@ContestInviteFriend:|contestId=" + mine + "|", pal.Inbox().Single());
