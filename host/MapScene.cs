@@ -58,8 +58,6 @@ public static partial class SceneBuilder
         { "MapCamera.position", new Vector3(0f, 0f, -10f) }, { "MapCamera.orthographic", true },
         { "MapCamera.cullingMask", 1 << MapLayer }, { "Lights.cullingMask", 1 << LightsLayer },
         { "MapCameraDrag.camFarLeftX", -10f }, { "MapCameraDrag.camFarRightX", 10f },
-        // The controller measures hits from the touch's viewport point, so the whole map must be in reach.
-        { "TouchInputController.distanceToTouch", 25f },
         { "MapDayNightCycle.timeTransitionSpeed", 0.1f }, { "MapDayNightCycle.lightsOnTime", 6f }, { "MapDayNightCycle.lightsOffTime", 18.5f },
         { "MapDayNightCycle.midnightHue", -20f }, { "MapDayNightCycle.midnightSaturation", -30f }, { "MapDayNightCycle.midnightValue", -50f },
         { "MapDayNightCycle.skyColorList", Enumerable.Range(0, SkyKeys.GetLength(0)).Select(i => new MapDayNightCycle.skyColor

@@ -41,9 +41,8 @@ public class EquationHelper
 		DateTime end = convertStringToDateTime(endTime);
 		DateTime now = DateTime.Now;
 		TimeSpan remaining = end.Subtract(now);
-		// Only the hour and minute parts are used; days are dropped and minutes are not
-		// zero-padded, so 1 day 2 h 5 min gives "2:5".
-		return remaining.Hours + ":" + remaining.Minutes;
+		// Whole hours, days included, and zero-padded minutes: 1 day 2 h 5 min gives "26:05".
+		return (int)remaining.TotalHours + ":" + remaining.Minutes.ToString("00");
 	}
 
 	/// <summary>
@@ -87,8 +86,8 @@ public class EquationHelper
 	{
 		NumberFormatInfo format = new CultureInfo(CultureInfo.CurrentCulture.ToString()).NumberFormat;
 		format.CurrencyNegativePattern = 1;
-		// Zero gives an empty string, and the format object built above is not used.
-		string result = inValue.ToString("###,###,###,###");
+		// Zero gives "0", and the format object built above is not used.
+		string result = inValue.ToString("###,###,###,##0");
 		return result;
 	}
 }

@@ -21,6 +21,7 @@ public class MapCameraDrag : MonoBehaviour
 	protected void OnDragStart()
 	{
 		mDragging = true;
+		targetX = targetTransform.position.x;
 	}
 
 	protected void OnDrag(Vector2 delta)
@@ -29,9 +30,9 @@ public class MapCameraDrag : MonoBehaviour
 			return;
 
 		Vector3 position = targetTransform.position;
-		// Drag delta is negated so the map moves with the finger; 100 pixels of drag moves it 1
-		// world unit.
-		position.x += -(delta.x * 0.01f);
+		// Drag delta is negated so the map moves with the finger; 100 pixels of drag moves its
+		// target 1 world unit, however far the map still lags behind.
+		position.x = targetX + -(delta.x * 0.01f);
 		// Faster drags give a higher follow speed: a 50 pixel drag gives speed 5 units per second.
 		dragSpeedMultiplier = Mathf.Abs(delta.x) * 0.1f;
 

@@ -224,12 +224,14 @@ public class MapDayNightCycle : MonoBehaviour
 		if (closestTime == 999f)
 			closestColor = sortedList[0];
 
-		currentTime = transitionfromColor.time;
+		currentTime = inTime;
+		// The key before closestColor becomes the from key, so the blend runs between the keys around inTime.
+		transitionToColor = sortedList[(sortedList.IndexOf(closestColor) + sortedList.Count - 1) % sortedList.Count];
 		setCurrentSkyColor(closestColor);
 
 		Color color = transitionfromColor.color;
 		color.a = 1f;
-		skySprite.color = color;
+		skySprite.color = lastColorFrom = color;
 	}
 
 	[Serializable]

@@ -34,9 +34,9 @@ public class PosAndSizePerDeviceTester : MonoBehaviour {
 		
 		for (int c1 = 0; c1 < allPositionedsprites.Length; c1++)
 		{
-			// This loop and the two below have no null check, so a tagged object without
-			// PosAndSizePerDevice throws and stops the loop.
-			allPositionedsprites[c1].GetComponent<PosAndSizePerDevice>().testiPhone5();
+			// This loop and the two below skip a tagged object without PosAndSizePerDevice.
+			if (allPositionedsprites[c1].GetComponent<PosAndSizePerDevice>() != null)
+				allPositionedsprites[c1].GetComponent<PosAndSizePerDevice>().testiPhone5();
 		}
 	}
 
@@ -46,7 +46,8 @@ public class PosAndSizePerDeviceTester : MonoBehaviour {
 		
 		for (int c1 = 0; c1 < allPositionedsprites.Length; c1++)
 		{
-			allPositionedsprites[c1].GetComponent<PosAndSizePerDevice>().testiPad();
+			if (allPositionedsprites[c1].GetComponent<PosAndSizePerDevice>() != null)
+				allPositionedsprites[c1].GetComponent<PosAndSizePerDevice>().testiPad();
 		}
 	}
 
@@ -56,7 +57,8 @@ public class PosAndSizePerDeviceTester : MonoBehaviour {
 		
 		for (int c1 = 0; c1 < allPositionedsprites.Length; c1++)
 		{
-			allPositionedsprites[c1].GetComponent<PosAndSizePerDevice>().testStandalone();
+			if (allPositionedsprites[c1].GetComponent<PosAndSizePerDevice>() != null)
+				allPositionedsprites[c1].GetComponent<PosAndSizePerDevice>().testStandalone();
 		}
 	}
 }

@@ -91,8 +91,7 @@ public static class SaveGameController
 		//if the game isn't inited, init it.
 		if (!isSaveGameControllerInitalized())
 		{
-			// Every caller dereferences the result without a null check, so a failed init or an
-			// unknown ID throws instead of returning a value.
+			// On null the getters return their error value and the updates log an error.
 			return null;
 		}
 		
@@ -124,10 +123,9 @@ public static class SaveGameController
 		SaveGameDataEntry updateMe = SaveGameController.getDataEntry(SaveGameDataEntry.saveDataTypes.Int, dataId);
 		
 		//make sure the type matches
-		if (updateMe.myDataType != SaveGameDataEntry.saveDataTypes.Int)
+		if (updateMe == null || updateMe.myDataType != SaveGameDataEntry.saveDataTypes.Int)
 		{
-			// getDataEntry only returns entries of the requested type, so this branch cannot run;
-			// a type mismatch arrives as null and throws first.
+			// getDataEntry returns null for an unknown ID and for an ID stored under another type.
 			Debug.LogError("ERROR: updateSaveGameEntry cannot save the value of " + newValue  + " for the save game entry " + dataId + " because the inputted value is an int, however the save data is not!");
 			return;
 		}
@@ -148,17 +146,15 @@ public static class SaveGameController
 		//temp entry
 		SaveGameDataEntry updateMe = SaveGameController.getDataEntry(SaveGameDataEntry.saveDataTypes.Float, dataId);
 		
-		//update the float value
-		updateMe.floatValue = newValue;
-		
 		//make sure the type matches
-		if (updateMe.myDataType != SaveGameDataEntry.saveDataTypes.Float)
+		if (updateMe == null || updateMe.myDataType != SaveGameDataEntry.saveDataTypes.Float)
 		{
-			// The float and string overloads assign the in-memory value before the type check,
-			// unlike the int overload.
 			Debug.LogError("ERROR: updateSaveGameEntry cannot save the value of " + newValue  + " for the save game entry " + dataId + " because the inputted value is a float, however the save data is not!");
 			return;
 		}
+		
+		//update the float value
+		updateMe.floatValue = newValue;
 		
 		//update the cached value
 		PlayerPrefs.SetFloat(updateMe.saveDataID, newValue);
@@ -173,15 +169,15 @@ public static class SaveGameController
 		//temp entry
 		SaveGameDataEntry updateMe = getDataEntry(SaveGameDataEntry.saveDataTypes.String, dataId);
 		
-		//update the string value
-		updateMe.stringValue = newValue;
-		
 		//make sure the type matches
-		if (updateMe.myDataType != SaveGameDataEntry.saveDataTypes.String)
+		if (updateMe == null || updateMe.myDataType != SaveGameDataEntry.saveDataTypes.String)
 		{
 			Debug.LogError("ERROR: updateSaveGameEntry cannot save the value of " + newValue  + " for the save game entry " + dataId + " because the inputted value is a string, however the save data is not!");
 			return;
 		}
+		
+		//update the string value
+		updateMe.stringValue = newValue;
 		
 		//update the cached value
 		PlayerPrefs.SetString(updateMe.saveDataID, newValue);
@@ -235,7 +231,7 @@ public static class SaveGameController
 		}
 		
 		SaveGameDataEntry dataToGet = getDataEntry(SaveGameDataEntry.saveDataTypes.Int, dataId);
-		return dataToGet.intValue;
+		return dataToGet != null ? dataToGet.intValue : -1;
 		
 	}	
 	
@@ -250,7 +246,7 @@ public static class SaveGameController
 		}
 		
 		SaveGameDataEntry dataToGet = getDataEntry(SaveGameDataEntry.saveDataTypes.Float, dataId);
-		return dataToGet.floatValue;
+		return dataToGet != null ? dataToGet.floatValue : -1f;
 		
 	}	
 	
@@ -265,7 +261,7 @@ public static class SaveGameController
 		}
 		
 		SaveGameDataEntry dataToGet = getDataEntry(SaveGameDataEntry.saveDataTypes.String, dataId);
-		return dataToGet.stringValue;		
+		return dataToGet != null ? dataToGet.stringValue : "NULL";		
 	}					
 	
 	//get the data and format it for editor display

@@ -275,7 +275,9 @@ public class TipsController {
 				// 0 : id
 					// 1 : flag
 				TipsEntry thisTip = getTipById(tipBits[0]);
-				thisTip.tipDisplayed = (tipBits[1] == "1");
+				// An id no longer in the library is skipped.
+				if (thisTip != null)
+					thisTip.tipDisplayed = (tipBits[1] == "1");
 			}
 		}
 	}

@@ -286,16 +286,16 @@ public class TouchInputController : MonoBehaviour
 			foreach (Touch touch in Input.touches)
 			{	
 				Vector2 touchPosition = touch.position;
-                // Despite the name this is a viewport point (0 to 1 on x and y), and it is also
-                // what SortDistances measures from.
-                Vector3 pointForTouchRaycasting = touchSourceCamera.ScreenToViewportPoint(new Vector3(touchPosition.x, touchPosition.y, touchSourceCamera.transform.position.z));
+                // The touch's screen point: the ray is cast through it and agents get it as the
+                // touch position.
+                Vector3 pointForTouchRaycasting = new Vector3(touchPosition.x, touchPosition.y, touchSourceCamera.transform.position.z);
                 lastWorldCursorPoint = touchSourceCamera. ScreenToWorldPoint(new Vector3(touchPosition.x, touchPosition.y, touchSourceCamera.transform.position.z));
 
-				Ray rayForTouches = touchSourceCamera.ViewportPointToRay(pointForTouchRaycasting);
+				Ray rayForTouches = touchSourceCamera.ScreenPointToRay(pointForTouchRaycasting);
 
-                foreach (RaycastResult result in SortDistances(rayForTouches, pointForTouchRaycasting).ToArray())
+                foreach (RaycastResult result in SortDistances(rayForTouches, rayForTouches.origin).ToArray())
                 {
-                    // Only hits within distanceToTouch of that point count; hits come nearest
+                    // Only hits within distanceToTouch along the ray count; hits come nearest
                     // first.
                     if (result.distance <= distanceToTouch)
                     {
@@ -329,15 +329,14 @@ public class TouchInputController : MonoBehaviour
                         }
                     }
                 }
-				// Runs inside the per-touch loop, so with several touches the leftover list is
-				// processed once per touch.
-				foreach (TouchInputAgent t in objectsExpectingTouchThisPass)
-				{
-					t.OnMouseExit_Detailed();
-					objectsBeingTouched.Remove(t);
-					objectsMouseIsOver.Remove(t);
-				}
-			}			
+			}
+			// Runs after every touch was checked, so an agent still held by any finger keeps its touch.
+			foreach (TouchInputAgent t in objectsExpectingTouchThisPass)
+			{
+				t.OnMouseExit_Detailed();
+				objectsBeingTouched.Remove(t);
+				objectsMouseIsOver.Remove(t);
+			}
 		}	
 	}
 	#endregion

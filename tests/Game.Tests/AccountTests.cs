@@ -91,6 +91,9 @@ public class AccountTests : ServerTest
     public void A_second_start_with_saved_credentials_logs_in_by_itself()
     {
         ToHub("dave");
+        // A tip since taken out of the library is skipped when the saved table is read.
+        PlayerPrefs.SetString("TipsViewedTable", "|OldTip-1" + PlayerPrefs.GetString("TipsViewedTable"));
+        PlayerPrefs.Save();
         ResetEngine();
         StartGame();
         Assert.True(RunUntil(() => UI.isDialogOpen(BFWUIManager.uiDialogs.HUDMapHUD) && GameHost.IsIdle()));

@@ -55,6 +55,7 @@ public class MapTests : ServerTest
         // TouchInputDemo grows the pressed building by half; the agent holds the touch.
         Assert.Equal(1.5f, hall.localScale.x);
         Assert.True(hall.GetComponent<TouchInputAgent>().isBeingTouched);
+        Assert.Equal(666f, hall.GetComponent<TouchInputAgent>().lastScreenTouchPoint.x);
         Play("mouse up " + ContestHall);
         Assert.Equal(1f, hall.localScale.x);
         Assert.False(hall.GetComponent<TouchInputAgent>().isBeingTouched);
@@ -76,6 +77,9 @@ public class MapTests : ServerTest
         Assert.Contains(seen, x => x > 0f && x < 2f);
         Drag(100);
         Assert.Equal(1f, MapCamera.position.x, 3);
+        // Moves in quick succession add up while the map lags behind them.
+        Play("mouse down 1000 600", "mouse move 900 600", "mouse move 800 600", "mouse move 700 600", "mouse up 700 600");
+        Assert.True(RunUntil(() => Math.Abs(MapCamera.position.x - 4f) < 0.001f));
     }
 
     [Fact]
@@ -234,6 +238,11 @@ public class MapTests : ServerTest
         Assert.True(RunUntil(() => cycle.currentTime < 1f));
         Assert.Equal(keys[0].time, cycle.transitionfromColor.time);
         Assert.Equal(keys[1].time, cycle.transitionToColor.time);
+        // Setting the sky to 15 h puts the clock there and blends from the midnight key to the evening key.
+        cycle.setSkyColorAtTime(15f);
+        Assert.Equal(15f, cycle.currentTime);
+        Assert.True(RunUntil(() => cycle.currentTime >= 16f));
+        blendOf(2, 0.001f);
     }
 
     [Fact]
