@@ -1,4 +1,6 @@
 using System.Collections.Generic;
+using System.Linq;
+using Mivevik.SpawnSystem;
 using UnityEngine;
 using Xunit;
 
@@ -89,5 +91,28 @@ public class DialogFrameworkTests : GameTest
         Assert.Equal("", Host.Execute("click popup_yesNoDialog " + button));
         Assert.Equal(new[] { command }, target.Calls);
         Assert.Equal(new[] { "popup_Welcome" }, Headings());
+    }
+
+    [Fact]
+    public void Pools_list_each_row_once_and_hand_returned_rows_out_with_their_colliders_on()
+    {
+        StartAtWelcome();
+        SpawnPoolOverlord overlord = SpawnPoolOverlord.singleton;
+        GameObject prefab = overlord.masterPoolList[0].myPrefabs[0];
+        SpawnPool pool = new GameObject("rows").AddComponent<SpawnPool>();
+        pool.poolId = "rows";
+        pool.poolSize = 1;
+        pool.myPrefabs = new[] { prefab };
+        // A row asked for while the pool is still making its first one.
+        overlord.StartCoroutine(overlord.addSpawnPool(pool));
+        GameObject row = overlord.getObjectFromPool("rows");
+        Assert.True(RunUntil(() => pool.availablePoolEntries.Count > 0));
+        Assert.NotSame(row, Assert.Single(pool.availablePoolEntries));
+
+        // The row given back and fetched again by its prefab takes taps.
+        overlord.returnObjectToPool(row);
+        pool.getSpecificObjFromPool(prefab);
+        pool.getSpecificObjFromPool(prefab);
+        Assert.All(pool.inUsePoolEntries.SelectMany(e => e.GetComponentsInChildren<BoxCollider>()), c => Assert.True(c.enabled));
     }
 }

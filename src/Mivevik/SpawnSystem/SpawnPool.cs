@@ -85,12 +85,11 @@ public class SpawnPool : MonoBehaviour {
 		Vector3 genPosition = transform.position;
 		// Deactivated straight away so the instance never runs as a live object before it is
 		// handed out.
-		newEntry = GameObject.Instantiate(thisPrefab, genPosition, Quaternion.identity) as GameObject;
+		GameObject newEntry = GameObject.Instantiate(thisPrefab, genPosition, Quaternion.identity) as GameObject;
 		newEntry.SetActive(false);
 		
-		// newEntry is a shared field, so two of these coroutines running at once on one pool could
-		// overwrite each other's entry across this wait. The callers here yield on each call in
-		// turn.
+		// newEntry is local here, so an instant generation on this pool during the wait cannot
+		// replace it.
 		yield return new WaitForEndOfFrame();
 		
 		// Set some default values
@@ -357,9 +356,14 @@ public class SpawnPool : MonoBehaviour {
 		
 		newSpawnableObject.transform.position = genPosition;
 		newSpawnableObject.transform.rotation = genRotation;
-		// Unlike getObjFromPool, this does not re-enable BoxColliders, so colliders stay off on
-		// entries that were returned earlier.
+		// Colliders are re-enabled because returnObjToPool turned them off.
 		newSpawnableObject.SetActive(true);
+		BoxCollider[] tBoxColls = newSpawnableObject.GetComponentsInChildren<BoxCollider>();
+		foreach(BoxCollider thisBox in tBoxColls) {
+			if (thisBox != null) {
+				thisBox.enabled = true;
+			}
+		}
 		
 		return newSpawnableObject;
 	}
