@@ -5,11 +5,12 @@ using TelleDex.ApiModels;
 using TelleDex.Common;
 using TelleDex.DataModel;
 using TelleDex.DataModel.BankingData;
+using TelleDex.DataModel.ChatData;
 using TelleDex.DataModel.InstrumentData;
 using TelleDex.Server;
 using Xunit;
 
-// The rules the account and hub jobs rest on: reply routing, status and errors, clock sync, prices and sectors.
+// The rules the account and hub jobs rest on: reply routing, status and errors, clock sync, prices and sectors, chat sessions.
 public class DataLayerTests : GameTest
 {
     // Records what the repository sends and hands it the replies a test gives.
@@ -74,21 +75,50 @@ public class DataLayerTests : GameTest
         Assert.Contains("could not be read", package.Errors);
     }
 
+    // A login reply as a device in the given time zone takes it.
+    void LoginReplyIn(string zone, string reply)
+    {
+        string tz = Environment.GetEnvironmentVariable("TZ");
+        Environment.SetEnvironmentVariable("TZ", zone);
+        TimeZoneInfo.ClearCachedData();
+        try
+        {
+            _proxy.Reply(OperationName.Login, reply);
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("TZ", tz);
+            TimeZoneInfo.ClearCachedData();
+        }
+    }
+
     [Fact]
     public void Login_reply_sets_the_session_and_the_clock_sync_and_loads_the_instruments()
     {
-        int offset = (int)(DateTime.Now - DateTime.UtcNow).TotalHours;
         string reply = "{\"status\":\"success\",\"session_token\":42,\"user\":{\"UserID\":7,\"Username\":\"kim\"},\"TimeZone\":%TZ%,\"ServerTime\":\""
             + DateTime.Now.AddSeconds(-90).ToString("o") + "\"}";
-        _proxy.Reply(OperationName.Login, reply.Replace("%TZ%", offset.ToString()));
+        LoginReplyIn("Africa/Lagos", reply.Replace("%TZ%", "1"));
         Assert.Equal(42, _repository.SessionToken);
         Assert.Equal(7, _repository.UserId);
         Assert.InRange(_repository.ServerClockSync.TotalSeconds, 89, 95);
         Assert.Contains(OperationName.GetInstruments, _proxy.Sent);
 
         // A server an hour east of the client: its time is taken back by that hour.
-        _proxy.Reply(OperationName.Login, reply.Replace("%TZ%", (offset + 1).ToString()));
+        LoginReplyIn("Africa/Lagos", reply.Replace("%TZ%", "2"));
         Assert.InRange(_repository.ServerClockSync.TotalSeconds, 89 - 3600, 95 - 3600);
+
+        // A client five and a half hours east of a server on UTC: its time is moved on by all of that.
+        LoginReplyIn("Asia/Kolkata", reply.Replace("%TZ%", "0"));
+        Assert.InRange(_repository.ServerClockSync.TotalSeconds, 89 + 19800, 95 + 19800);
+    }
+
+    [Fact]
+    public void Friend_chat_sessions_are_every_cached_group_session()
+    {
+        _proxy.Reply(OperationName.srv_GetUserChatSessions, "{\"status\":\"success\",\"ChatList\":[{\"ChatID\":1,\"ChatTypeID\":1},{\"ChatID\":2,\"ChatTypeID\":2},{\"ChatID\":3,\"ChatTypeID\":1}]}");
+        _repository.GetDataManager(DataManagerName.Chat).RequestOperationAction(OperationName.GetFriendChatSessions);
+        List<IChatSession> sessions = Assert.IsType<List<IChatSession>>(Assert.Single(_packages).ResponseObject);
+        Assert.Equal(new[] { 1, 3 }, sessions.Select(s => s.ChatSessionId));
     }
 
     [Fact]

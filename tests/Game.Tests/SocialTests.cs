@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Net.Http;
 using Newtonsoft.Json;
@@ -264,10 +265,30 @@ public class SocialTests : ServerTest
         Assert.Equal(NotificationStyle.User, n.GetNotificationStyle());
         Assert.Equal("5", n.NotificationProperties["fromUserId"]);
 
+        // Names with the separators in them.
+        Assert.True(p.TryCreateNotification(4, InviteTo(7, new DateTime(2030, 1, 2), "b|o=b"), out n, out error), error);
+        Assert.Equal("b|o=b says: Join me in the contest 'Cup'", n.GetDisplayMessage());
+        Assert.True(p.TryCreateNotification(5, UserNotification.GenerateTransferMessage(5, "b|o=b"), out n, out error), error);
+        Assert.StartsWith("b|o=b has invited you", n.GetDisplayMessage());
+
+        // A sender with day-first dates and a receiver with month-first ones.
+        CultureInfo culture = CultureInfo.CurrentCulture;
+        try
+        {
+            CultureInfo.CurrentCulture = new CultureInfo("en-GB");
+            string british = InviteTo(7, new DateTime(2030, 1, 13, 3, 4, 5), "bob");
+            CultureInfo.CurrentCulture = new CultureInfo("en-US");
+            Assert.True(p.TryCreateNotification(6, british, out n, out error), error);
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+        }
+
         string[] bad =
         {
-            contest + "|x=1", contest.Replace("contestId=7", "contestId=seven"), contest.Replace("contestEnd=", "contestEnd=soon "),
-            contest.Replace("says:", "says="), friend.Substring(0, friend.IndexOf("|message")), friend.Replace("=5", "=five"), "@@Other:|a=b"
+            contest.Replace("|contestTypeId=", "|contestTypeId"), contest.Replace("contestId=7", "contestId=seven"), contest.Replace("contestEnd=", "contestEnd=soon "),
+            friend.Substring(0, friend.IndexOf("|message")), friend.Replace("=5", "=five"), "@@Other:|a=b"
         };
         foreach (string text in bad)
             Assert.False(p.TryCreateNotification(3, text, out n, out error), text);

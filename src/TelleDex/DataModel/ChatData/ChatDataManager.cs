@@ -19,7 +19,7 @@ namespace TelleDex.DataModel.ChatData
 
         /// <summary>
         /// Filled from srv_GetUserChatSessions and CreateGroupChatSession responses; entries are
-        /// only ever added, so repeating the session request adds the same sessions again.
+        /// only ever added, and a session already cached with the same ID is not added again.
         /// </summary>
         private List<IChatSession> _chatSessions;
 
@@ -101,11 +101,10 @@ namespace TelleDex.DataModel.ChatData
 
                 case OperationName.GetFriendChatSessions:
 
-                    // Find returns only the first group session, or null when none is cached, and
-                    // that value is passed on as the response.
+                    // Every cached group session is passed on as the response.
                     sendResponsePackage(
                         OperationName.GetFriendChatSessions, 
-                        _chatSessions.Find(x => x.ChatType == ChatSessionType.Group), 
+                        _chatSessions.FindAll(x => x.ChatType == ChatSessionType.Group), 
                         OperationResponseStatus.SuccessStatus());
                     
                     break;
@@ -124,8 +123,8 @@ namespace TelleDex.DataModel.ChatData
                     }
                     break;
 
-                // Each session from the server is appended without checking for one already cached
-                // with the same ID.
+                // Each session from the server is appended unless one with the same ID is already
+                // cached.
                 case OperationName.srv_GetUserChatSessions:
                     UserChatsResponse userChatsResponse = ResponseData.getResponse<UserChatsResponse>();
                     List<ChatInfo> serverChatList = userChatsResponse.ChatList;
@@ -133,7 +132,10 @@ namespace TelleDex.DataModel.ChatData
                     foreach (ChatInfo serverChatInfo in serverChatList)
                     {
                         ChatSession newChatSession = new ChatSession(serverChatInfo);
-                        _chatSessions.Add(newChatSession);
+                        if (!_chatSessions.Exists(x => x.ChatSessionId == newChatSession.ChatSessionId))
+                        {
+                            _chatSessions.Add(newChatSession);
+                        }
                     }
                     break;
                 

@@ -2,12 +2,13 @@ namespace TelleDex.DataModel.ChatData
 {
     using System;
     using System.Collections.Generic;
+    using System.Globalization;
 
     using TelleDex.DataModel.ContestData;
 
     /// <summary>
     /// Contest invitation that travels as a chat message in the form prefix|key=value
-    /// x6|message=text, exactly 8 pipe-separated items.
+    /// x6|message=text, 8 pipe-separated items with the message, which may hold '|', last.
     /// </summary>
     public class ContestInviteNotification : INotification
     {
@@ -44,19 +45,19 @@ namespace TelleDex.DataModel.ChatData
 
         /// <summary>
         /// Builds the transfer text parsed by TryCreateContestInviteNotification. StartTime and
-        /// EndTime must have values or .Value throws. Any '|' or '=' in the contest or user name
-        /// breaks the item or pair count on parsing.
+        /// EndTime must have values or .Value throws. The contest and user names go in the message,
+        /// the last item, so a '|' or '=' in them stays part of the message on parsing.
         /// </summary>
         public static string GenerateTransferMessage(IContest contest, string currentUserName)
         {
             string contestIdKeyValue = string.Format("{0}={1}", KeyContestId, contest.ContestId.ToString());
             string contestTypeIdKeyValue = string.Format("{0}={1}", KeyContestTypeId, contest.ContestTypeID.ToString());
             string contestPortfolioTypeIdKeyValue = string.Format("{0}={1}", KeyContestPortfolioTypeId, ((int)contest.ContestPortfolioType).ToString());
-            // Dates are written with the current culture's default format; they must read back
-            // with DateTime.TryParse on the receiving side.
-            string contestStartKeyValue = string.Format("{0}={1}", KeyContestStart, contest.StartTime.Value.ToString());
-            string contestEndKeyValue = string.Format("{0}={1}", KeyContestEnd, contest.EndTime.Value.ToString());
-            string inviteDateKeyValue = string.Format("{0}={1}", KeyInviteDate, DateTime.Now.ToShortDateString());
+            // Dates are written in the invariant culture, so that a receiver with other regional
+            // settings reads them back the same with DateTime.TryParse.
+            string contestStartKeyValue = string.Format("{0}={1}", KeyContestStart, contest.StartTime.Value.ToString(CultureInfo.InvariantCulture));
+            string contestEndKeyValue = string.Format("{0}={1}", KeyContestEnd, contest.EndTime.Value.ToString(CultureInfo.InvariantCulture));
+            string inviteDateKeyValue = string.Format("{0}={1}", KeyInviteDate, DateTime.Now.ToString("d", CultureInfo.InvariantCulture));
             string messageValue = string.Format("{0}={1}", "message", currentUserName + " says: Join me in the contest '" + contest.Name + "'");
 
             string chatMessage = string.Format(
@@ -89,8 +90,9 @@ namespace TelleDex.DataModel.ChatData
 
             Dictionary<string, string> keyValuePairs = new Dictionary<string, string>();
 
-            // Item 0 is the prefix, so the loop below starts at index 1.
-            string[] chatItems = transferMessage.Split(new[] { '|' });
+            // Item 0 is the prefix, so the loop below starts at index 1. The message is the last
+            // item and keeps any '|' of its own.
+            string[] chatItems = transferMessage.Split(new[] { '|' }, 8);
 
             if (chatItems.Length != 8)
             {
@@ -100,9 +102,8 @@ namespace TelleDex.DataModel.ChatData
 
             for (int i = 1; i < chatItems.Length; i++)
             {
-                // Splitting on '=' rejects any value that itself contains '=', such as a message
-                // with an equals sign in it.
-                string[] itemParts = chatItems[i].Split(new[] { '=' });
+                // Only the first '=' splits, so a value such as the message may contain '='.
+                string[] itemParts = chatItems[i].Split(new[] { '=' }, 2);
 
                 if (itemParts.Length != 2)
                 {
@@ -110,7 +111,12 @@ namespace TelleDex.DataModel.ChatData
                     return false;
                 }
 
-                // A repeated key makes Add throw instead of returning false.
+                if (keyValuePairs.ContainsKey(itemParts[0].Trim()))
+                {
+                    errorMessage = "item key is repeated.  Message=" + transferMessage;
+                    return false;
+                }
+
                 keyValuePairs.Add(itemParts[0].Trim(), itemParts[1].Trim());
             }
 
@@ -162,7 +168,7 @@ namespace TelleDex.DataModel.ChatData
             DateTime itemDateTimeValue;
             if (keyValuePairs.TryGetValue(KeyInviteDate, out itemValue))
             {
-                if (!DateTime.TryParse(itemValue, out itemDateTimeValue))
+                if (!DateTime.TryParse(itemValue, CultureInfo.InvariantCulture, DateTimeStyles.None, out itemDateTimeValue))
                 {
                     errorMessage = "inviteDate value ('" + keyValuePairs[KeyInviteDate] + ") is not a valid date.  Message=" + transferMessage;
                     return false;
@@ -176,7 +182,7 @@ namespace TelleDex.DataModel.ChatData
 
             if (keyValuePairs.TryGetValue(KeyContestStart , out itemValue))
             {
-                if (!DateTime.TryParse(itemValue, out itemDateTimeValue))
+                if (!DateTime.TryParse(itemValue, CultureInfo.InvariantCulture, DateTimeStyles.None, out itemDateTimeValue))
                 {
                     errorMessage = "contestStart value ('" + keyValuePairs[KeyContestStart] + ") is not a valid date.  Message=" + transferMessage;
                     return false;
@@ -190,7 +196,7 @@ namespace TelleDex.DataModel.ChatData
 
             if (keyValuePairs.TryGetValue(KeyContestEnd, out itemValue))
             {
-                if (!DateTime.TryParse(itemValue, out itemDateTimeValue))
+                if (!DateTime.TryParse(itemValue, CultureInfo.InvariantCulture, DateTimeStyles.None, out itemDateTimeValue))
                 {
                     errorMessage = "contestEnd value ('" + keyValuePairs[KeyContestEnd] + ") is not a valid date.  Message=" + transferMessage;
                     return false;

@@ -6,7 +6,8 @@ namespace TelleDex.DataModel.ChatData
     using TelleDex.Common;
 
     /// <summary>
-    /// Friend invite carried as prefix|fromUserId=N|message=text, exactly 3 pipe-separated items.
+    /// Friend invite carried as prefix|fromUserId=N|message=text, 3 pipe-separated items with the
+    /// message, which may hold '|', last.
     /// </summary>
     public class UserNotification : INotification
     {
@@ -40,7 +41,8 @@ namespace TelleDex.DataModel.ChatData
         }
 
         /// <summary>
-        /// The user name must not contain '|' or '=', or parsing fails on the item or pair count.
+        /// The user name goes in the message, the last item, so a '|' or '=' in it stays part of
+        /// the message on parsing.
         /// </summary>
         public static string GenerateTransferMessage(int currentUserId, string currentUserName)
         {
@@ -70,7 +72,7 @@ namespace TelleDex.DataModel.ChatData
 
             Dictionary<string, string> keyValuePairs = new Dictionary<string, string>();
 
-            string[] chatItems = transferMessage.Split(new[] { '|' });
+            string[] chatItems = transferMessage.Split(new[] { '|' }, 3);
 
             if (chatItems.Length != 3)
             {
@@ -80,7 +82,7 @@ namespace TelleDex.DataModel.ChatData
 
             for (int i = 1; i < chatItems.Length; i++)
             {
-                string[] itemParts = chatItems[i].Split(new[] { '=' });
+                string[] itemParts = chatItems[i].Split(new[] { '=' }, 2);
 
                 if (itemParts.Length != 2)
                 {
@@ -88,7 +90,12 @@ namespace TelleDex.DataModel.ChatData
                     return false;
                 }
 
-                // A repeated key throws from Add instead of returning false.
+                if (keyValuePairs.ContainsKey(itemParts[0].Trim()))
+                {
+                    errorMessage = "item key is repeated.  Message=" + transferMessage;
+                    return false;
+                }
+
                 keyValuePairs.Add(itemParts[0].Trim(), itemParts[1].Trim());
             }
 

@@ -120,6 +120,7 @@ namespace TelleDex.DataModel.TransactionClasses
 		public void SetPrice (decimal price)
 		{
 			_price = price;
+			_amount = _shares * price;
 		}
 	}
 }

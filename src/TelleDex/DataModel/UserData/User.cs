@@ -145,11 +145,10 @@ namespace TelleDex.DataModel.UserData
 				sendResponsePackage (operationName, _user, null);
 				break;
 			case OperationName.Logout:
-				// Clears the session, user and draft portfolios. _user becomes null, so GetUser
-				// afterward returns null and UpdateUser or a friend-list reply would throw until a
-				// new login or register sets it.
+				// Clears the session, user and draft portfolios. _user becomes a new empty user, as
+				// at start, until a new login or register sets it.
 				DataRepositoryManager.instance.SessionToken = 0;
-				_user = null;
+				_user = new User ();
 				_isAuthenticated = false;
 				IPortfolioDataManager portfolioMgr = (IPortfolioDataManager)_repository.GetDataManager (DataManagerName.Portfolio);
 				portfolioMgr.ClearDraftPortfolios ();
@@ -229,9 +228,8 @@ namespace TelleDex.DataModel.UserData
 			resp_Login registerResponse = ResponseData.getResponse<resp_Login>();
 			if (registerResponse.isSuccess) {
 				
-				// Whole-hour local offset from UTC, truncated toward zero, so a +5:30 zone counts
-				// as 5.
-				int timeZoneOffset = (int)(System.DateTime.Now - System.DateTime.UtcNow).TotalHours;
+				// Local offset from UTC in hours, with the half hour of a zone such as +5:30.
+				double timeZoneOffset = System.TimeZoneInfo.Local.GetUtcOffset(System.DateTime.Now).TotalHours;
 
 				// Shifts the server time by the server's TimeZone minus the local offset before
 				// taking the difference. Example: TimeZone -5 and local offset +1 shift the server
@@ -270,7 +268,7 @@ namespace TelleDex.DataModel.UserData
 			resp_Login loginResponse = ResponseData.getResponse<resp_Login>();
 			if (loginResponse.isSuccess) {
 
-				int timeZoneOffset = (int)(System.DateTime.Now - System.DateTime.UtcNow).TotalHours;
+				double timeZoneOffset = System.TimeZoneInfo.Local.GetUtcOffset(System.DateTime.Now).TotalHours;
 
 				_repository.ServerClockSync = System.DateTime.Now - loginResponse.ServerTime.AddHours (loginResponse.TimeZone - timeZoneOffset);
 				_user.Update (loginResponse.user);
