@@ -207,6 +207,10 @@ public class TradingTests : LiveContestTest
         Assert.Contains("UILabel: Daily Change Chart", screen);
         Assert.Contains("yearOrDayButtonLabel: Day", screen);
         Assert.Equal(3 * 80 + 6, chart.GetComponentsInChildren<UISprite>().Length);
+        // A chart that can't be fetched closes the wait it opened.
+        GameDataSource._serverProxy.Settings["stock_chart_url"] = "http://127.0.0.1:9/chart";
+        Play("click popup_stockProfile button_Year");
+        Assert.Equal(new[] { "popup_stockProfile", "popup_Marketboard" }, Headings());
         Play("click popup_stockProfile button_ok");
         Assert.Equal(new[] { "popup_Marketboard" }, Headings());
     }

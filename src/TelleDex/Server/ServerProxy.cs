@@ -334,8 +334,8 @@ namespace TelleDex.Server
         }
 
         /// <summary>
-        /// Fetches chart data and forwards it to the stock profile popup. On error nothing is
-        /// forwarded.
+        /// Fetches chart data and forwards it to the stock profile popup. On error null is
+        /// forwarded, so the popup closes its wait dialog.
         /// </summary>
         public void GetChartData(string symbol, string interval)
         {
@@ -346,6 +346,10 @@ namespace TelleDex.Server
                 {
                     JSONObject obj = new JSONObject(data, -2, false, false);
                     popup_stockProfile.singleton.onChartData(obj, interval);
+                }
+                else
+                {
+                    popup_stockProfile.singleton.onChartData(null, interval);
                 }
             });
         }
