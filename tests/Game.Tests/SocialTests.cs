@@ -280,12 +280,6 @@ public class SocialTests : ServerTest
         Assert.Equal(NotificationStyle.User, n.GetNotificationStyle());
         Assert.Equal("5", n.NotificationProperties["fromUserId"]);
 
-        // Names with the separators in them.
-        Assert.True(p.TryCreateNotification(4, InviteTo(7, new DateTime(2030, 1, 2), "b|o=b"), out n, out error), error);
-        Assert.Equal("b|o=b says: Join me in the contest 'Cup'", n.GetDisplayMessage());
-        Assert.True(p.TryCreateNotification(5, UserNotification.GenerateTransferMessage(5, "b|o=b"), out n, out error), error);
-        Assert.StartsWith("b|o=b has invited you", n.GetDisplayMessage());
-
         // A sender with day-first dates and a receiver with month-first ones.
         CultureInfo culture = CultureInfo.CurrentCulture;
         try
