@@ -636,7 +636,9 @@ public class popup_contestChat : UIDialog {
         }
     }
 
-    private long lastChatReceivedId, requestedAfterId;
+    private long lastChatReceivedId;
+    // The cursor the pending fetch was sent with.
+    private long requestedAfterId;
     private bool chatEntryIsGrey;
 
     public GameObject recordsContainer_Records;
