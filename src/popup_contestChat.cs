@@ -418,7 +418,7 @@ public class popup_contestChat : UIDialog {
         }
 
         // Sort by Team ID
-        if (currentContest.ContestTypeID == 3)
+        if (currentContest.ContestTypeID == (int)ContestType.Team)
         {
             List<OpponentContestant> sortedList = new List<OpponentContestant>();
             List<OpponentContestant> teamZeroList = contestantList.FindAll(s => s.TeamID == 0);

@@ -464,7 +464,7 @@ public class popup_contestPortfolio : UIDialog
 
 	public void button_buy()
 	{
-		doTransaction (1, stockInfo_sharesToPurchase);
+		doTransaction ((int)TransactionTypes.Buy, stockInfo_sharesToPurchase);
 	}
 
 	public void button_sellShort()
@@ -477,7 +477,7 @@ public class popup_contestPortfolio : UIDialog
 			return;
 		}
 
-		doTransaction (3, stockInfo_sharesToPurchase);
+		doTransaction ((int)TransactionTypes.SellShort, stockInfo_sharesToPurchase);
 	}
 
 	private int confirmTransType;
@@ -489,7 +489,7 @@ public class popup_contestPortfolio : UIDialog
 	/// </summary>
 	public void button_SellAll()
 	{
-		confirmTransType = 2;
+		confirmTransType = (int)TransactionTypes.Sell;
 		confirmTransAmount = stockInfo_portHoldingOpen.Shares;
 
 		// The "confirmDoTransaction" string must match the method name below, because the dialog
@@ -501,17 +501,17 @@ public class popup_contestPortfolio : UIDialog
 	
 	public void button_coverAll()
 	{
-		doTransaction (1, Math.Abs (stockInfo_portHoldingOpen.Shares));
+		doTransaction ((int)TransactionTypes.Buy, Math.Abs (stockInfo_portHoldingOpen.Shares));
 	}
 	
 	public void button_coverSome()
 	{
-		doTransaction (1, stockInfo_sharesToPurchase); 
+		doTransaction ((int)TransactionTypes.Buy, stockInfo_sharesToPurchase); 
 	}
 
 	public void button_shortMore()
 	{
-		doTransaction (3, stockInfo_sharesToPurchase);
+		doTransaction ((int)TransactionTypes.SellShort, stockInfo_sharesToPurchase);
 	}
 
 	public void button_SellSome()
@@ -522,12 +522,12 @@ public class popup_contestPortfolio : UIDialog
 			return;
 		}
 
-		doTransaction (2, stockInfo_sharesToPurchase); 
+		doTransaction ((int)TransactionTypes.Sell, stockInfo_sharesToPurchase); 
 	}
 
 	public void button_BuyMore()
 	{
-		doTransaction (1, stockInfo_sharesToPurchase);
+		doTransaction ((int)TransactionTypes.Buy, stockInfo_sharesToPurchase);
 	}
 
 	public void confirmDoTransaction()
@@ -753,7 +753,7 @@ public class popup_contestPortfolio : UIDialog
 
 		// A new purchase always uses transaction type 1, which the buy buttons also use. It is
 		// keyed to the contestant's PlayerId.
-		ITransaction runTransaction = new Transaction (currentContest.UserContestantInfo.PlayerId, currentContest.ContestId, instrumentBeingPurchased.AssetClassType, 1, instrumentBeingPurchased.InstrumentSymbol, stockInfo_sharesToPurchase);
+		ITransaction runTransaction = new Transaction (currentContest.UserContestantInfo.PlayerId, currentContest.ContestId, instrumentBeingPurchased.AssetClassType, (int)TransactionTypes.Buy, instrumentBeingPurchased.InstrumentSymbol, stockInfo_sharesToPurchase);
 
 		ops.Add ("transaction", runTransaction);
 
