@@ -297,7 +297,7 @@ public class popup_contests : UIDialog {
         populateContests();    
     }
 
-    ContestTypeBase curentContestType;
+    ContestTypeBase currentContestType;
 	public ContestState currentContestState;
     private TelleDex.Common.DraftPortfolioType? currentPortfolioType = null;
     public ContestUserType currentUserType;
@@ -308,8 +308,8 @@ public class popup_contests : UIDialog {
 			Debug.LogWarning("--- SETTING CONTEST TYPE TO: " + this.contestTypePopup.value);
 			// Find returns null when no type has the popup's name, and the log line after it would
 			// then throw.
-			curentContestType = _contestsDataManager.ContestTypes.Find(s => s.Name == contestTypePopup.value);
-			Debug.LogWarning("--- CONTEST TYPE IS NOW: " + curentContestType.Name);
+			currentContestType = _contestsDataManager.ContestTypes.Find(s => s.Name == contestTypePopup.value);
+			Debug.LogWarning("--- CONTEST TYPE IS NOW: " + currentContestType.Name);
 		}
 	}
 
@@ -467,7 +467,7 @@ public class popup_contests : UIDialog {
 
     private void populateContests() {
         // Guards against loads triggered while transitionInCompleted is still setting the toggles
-        // and dropdowns; the flag is set only after both popups hold values, so curentContestType
+        // and dropdowns; the flag is set only after both popups hold values, so currentContestType
         // is assigned before any fetch uses it.
         if (!dialogIsAcceptingDropDownActions) return;
         setCurrentContestType();
@@ -482,7 +482,7 @@ public class popup_contests : UIDialog {
             LastUpdate = System.DateTime.Now;
             // Lobby contests come from the server each time; the callback rebuilds the list only
             // on success; a failed call closes the wait dialog and shows the error.
-            GameDataSource._serverProxy.GetContestList(curentContestType.ContestTypeID, 0, (int?)currentPortfolioType,
+            GameDataSource._serverProxy.GetContestList(currentContestType.ContestTypeID, 0, (int?)currentPortfolioType,
                               delegate(resp_GetContestList response)
                               {
                                   if (response.isSuccess)
@@ -507,7 +507,7 @@ public class popup_contests : UIDialog {
         {
             // A null trading type means "All Types" here and is widened to DraftPortfolioType.All
             // for the local query, while the lobby request sends null as no filter.
-            filteredContests = _contestsDataManager.Contests.GetContests(currentContestState, currentPortfolioType ?? TelleDex.Common.DraftPortfolioType.All, currentUserType, curentContestType.ContestTypeID, _userDataManager.LocalUser.UserId);
+            filteredContests = _contestsDataManager.Contests.GetContests(currentContestState, currentPortfolioType ?? TelleDex.Common.DraftPortfolioType.All, currentUserType, currentContestType.ContestTypeID, _userDataManager.LocalUser.UserId);
             doPopulateContests();
         }
 	}
@@ -522,8 +522,7 @@ public class popup_contests : UIDialog {
         bool isGreyEntry = false;
         foreach (var c in filteredContests)
         {
-            var contestId = c.ContestId;
-            IContest contest = GameDataSource._contestDataManager.Contests.GetContestById(contestId);
+            IContest contest = GameDataSource._contestDataManager.Contests.GetContestById(c.ContestId);
 
             // Flipped before use, so the first row gets true and rows alternate from there.
             isGreyEntry = !isGreyEntry;
@@ -558,7 +557,7 @@ public class popup_contests : UIDialog {
 
     private bool UpdateTimers()
     {
-        bool Again = false;
+        bool anyExpired = false;
 
         // Completed contests have no running countdown, so history never triggers an automatic
         // reload.
@@ -568,11 +567,11 @@ public class popup_contests : UIDialog {
             {
                 // Uses |= rather than || so every entry gets its countdown updated even after one
                 // has already expired.
-                Again |= c.GetComponent<ContestListEntry>().UpdateTime();
+                anyExpired |= c.GetComponent<ContestListEntry>().UpdateTime();
             }            
         }
 
-        return Again;
+        return anyExpired;
     }
 
     private void clearContests()
@@ -580,9 +579,9 @@ public class popup_contests : UIDialog {
         // Removes from the front until empty, returning each object to the pool exactly once.
         while (activeContestEntries.Count > 0)
         {
-            var aKeyValuePair = (GameObject)activeContestEntries[0];
+            var contestEntry = activeContestEntries[0];
             activeContestEntries.RemoveAt(0);
-            mySpawnPool.returnObjToPool(aKeyValuePair);
+            mySpawnPool.returnObjToPool(contestEntry);
         }
     }
 
