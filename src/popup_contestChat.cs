@@ -163,9 +163,9 @@ public class popup_contestChat : UIDialog {
     /// of the table must carry a ContestUserListEntry.
     /// </summary>
     public static int chatEntryRankSort( Transform a, Transform b ) {
-        ContestUserListEntry aConstestUserListEntry = a.GetComponent<ContestUserListEntry>();
-        ContestUserListEntry bConstestUserListEntry = b.GetComponent<ContestUserListEntry>();
-        return aConstestUserListEntry.rankNum.CompareTo( bConstestUserListEntry.rankNum );
+        ContestUserListEntry aContestUserListEntry = a.GetComponent<ContestUserListEntry>();
+        ContestUserListEntry bContestUserListEntry = b.GetComponent<ContestUserListEntry>();
+        return aContestUserListEntry.rankNum.CompareTo( bContestUserListEntry.rankNum );
     }
     public override void transitionInPrepare() {
         
@@ -265,8 +265,7 @@ public class popup_contestChat : UIDialog {
         LastUpdate = DateTime.Now;
         BFWUIManager.singleton.showWaitDialog("Fetching Contests...", false);
         // Retrieve all the contests that the current users has enetered.
-        TelleDexRequestBase inReq = new TelleDexRequestBase();
-            GameDataSource._repository.RequestServerOperation(OperationName.GetMyContests, inReq);
+        GameDataSource._repository.RequestServerOperation(OperationName.GetMyContests, new TelleDexRequestBase());
     }
     private void HandleContestDataReady( OperationResponsePackage response ) {
         switch( response.CurrentOperationName ) {
@@ -678,11 +677,8 @@ public class popup_contestChat : UIDialog {
             if( thisChat.ID > this.lastChatReceivedId )
                 this.lastChatReceivedId = thisChat.ID;
             
-            long? currentContestChatId = currentContest.ChatID;
-            long? incomingChatId = thisChat.ChatID;
-
             // Only messages from this contest's chat become rows.
-            if (incomingChatId != currentContestChatId )
+            if (thisChat.ChatID != currentContest.ChatID)
                 continue;
 
             this.addChatEntry( thisChat, thisChat.FromUserID != localUserId );
