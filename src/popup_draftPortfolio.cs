@@ -232,8 +232,8 @@ public class popup_draftPortfolio : UIDialog
         {
             // Pre-contest edits go straight to the server proxy for this contestant's entry,
             // bypassing the portfolio data manager and HandleDataReady.
-            var preBranchPortfolio = TelleDex.DataModel.PortfolioData.DraftPortfolio.CreateServerPortfolioFromClientDraftPorfolio(openedPortfolio);
-            GameDataSource._serverProxy.UpdateContestPortfolio(preBranchPortfolio, currentContest.ContestantID, response =>
+            var serverPortfolio = TelleDex.DataModel.PortfolioData.DraftPortfolio.CreateServerPortfolioFromClientDraftPorfolio(openedPortfolio);
+            GameDataSource._serverProxy.UpdateContestPortfolio(serverPortfolio, currentContest.ContestantID, response =>
             {
                 // The wait dialog is closed first so any error dialog is shown on its own.
                 BFWUIManager.singleton.closeOpenDialog(BFWUIManager.uiDialogs.commonWaitPopup, false);
@@ -771,9 +771,9 @@ public class popup_draftPortfolio : UIDialog
             {
                 // An instrument is added once for each matching sector tag it holds, so repeated
                 // tags make it appear more than once.
-                foreach (var blockItem in item.SectorClassTypes)
+                foreach (var sector in item.SectorClassTypes)
                 {
-                    if (blockItem == currentSectorClass)
+                    if (sector == currentSectorClass)
                     {
                         showInstList.Add(item);
                     }
@@ -813,21 +813,20 @@ public class popup_draftPortfolio : UIDialog
         foreach (var item in listToSearch)
         {
             isInStockSymbol = true;
-            char[] upperSearchA = item.InstrumentSymbol.ToCharArray();
+            char[] symbolChars = item.InstrumentSymbol.ToCharArray();
             // Prefix match on the symbol, case-insensitive, one character at a time. For example
-            // "ap" matches "AAPL"? No: it needs "AA"; "aa" matches "AAPL" and "aapl", while "apl"
-            // does not. An empty or all-space search matches every instrument in the filtered
-            // list.
+            // "aa" matches "AAPL" and "aapl", while "ap" and "apl" do not. An empty or all-space
+            // search matches every instrument in the filtered list.
             for (int i = 0; i < searchArray.Length; i++)
             {
                 // Checked before indexing so a symbol shorter than the search text is rejected
                 // instead of reading past its end.
-                if (upperSearchA.Length < searchArray.Length)
+                if (symbolChars.Length < searchArray.Length)
                 {
                     isInStockSymbol = false;
                     break;
                 }
-                if (upperSearchA[i].ToString().ToLowerInvariant() != searchArray[i].ToString().ToLowerInvariant())
+                if (symbolChars[i].ToString().ToLowerInvariant() != searchArray[i].ToString().ToLowerInvariant())
                 {
                     isInStockSymbol = false;
                     break;
