@@ -162,7 +162,7 @@ public class popup_contestChat : UIDialog {
     /// Custom UITable sort for contestant rows. Rows are ordered by ascending rankNum. Every child
     /// of the table must carry a ContestUserListEntry.
     /// </summary>
-    public static int chatEntryRankSort( Transform a, Transform b ) {
+    public static int userEntryRankSort( Transform a, Transform b ) {
         ContestUserListEntry aContestUserListEntry = a.GetComponent<ContestUserListEntry>();
         ContestUserListEntry bContestUserListEntry = b.GetComponent<ContestUserListEntry>();
         return aContestUserListEntry.rankNum.CompareTo( bContestUserListEntry.rankNum );
@@ -404,7 +404,7 @@ public class popup_contestChat : UIDialog {
 
     /// <summary>
     /// Contest type 3 lists contestants by team, with the local user's team placed first. The table
-    /// then applies chatEntryRankSort. Setting contestantsAreLoaded at the end lets FixedUpdate
+    /// then applies userEntryRankSort. Setting contestantsAreLoaded at the end lets FixedUpdate
     /// start its timed reloads.
     /// </summary>
     private void populateContestEntries()
@@ -472,7 +472,7 @@ public class popup_contestChat : UIDialog {
         }
 
         userEntryTable.sorting = UITable.Sorting.Custom;
-        userEntryTable.onCustomSort = chatEntryRankSort;
+        userEntryTable.onCustomSort = userEntryRankSort;
 
         userEntryTable.Reposition();
         // Turning the table off and on again makes NGUI lay out the reused pool rows again.
