@@ -162,10 +162,10 @@ public class popup_contestChat : UIDialog {
     /// Custom UITable sort for contestant rows. Rows are ordered by ascending rankNum. Every child
     /// of the table must carry a ContestUserListEntry.
     /// </summary>
-    public static int chatEntryRankSort( Transform a, Transform b ) {
-        ContestUserListEntry aConstestUserListEntry = a.GetComponent<ContestUserListEntry>();
-        ContestUserListEntry bConstestUserListEntry = b.GetComponent<ContestUserListEntry>();
-        return aConstestUserListEntry.rankNum.CompareTo( bConstestUserListEntry.rankNum );
+    public static int userEntryRankSort( Transform a, Transform b ) {
+        ContestUserListEntry aContestUserListEntry = a.GetComponent<ContestUserListEntry>();
+        ContestUserListEntry bContestUserListEntry = b.GetComponent<ContestUserListEntry>();
+        return aContestUserListEntry.rankNum.CompareTo( bContestUserListEntry.rankNum );
     }
     public override void transitionInPrepare() {
         
@@ -265,8 +265,7 @@ public class popup_contestChat : UIDialog {
         LastUpdate = DateTime.Now;
         BFWUIManager.singleton.showWaitDialog("Fetching Contests...", false);
         // Retrieve all the contests that the current users has enetered.
-        TelleDexRequestBase inReq = new TelleDexRequestBase();
-            GameDataSource._repository.RequestServerOperation(OperationName.GetMyContests, inReq);
+        GameDataSource._repository.RequestServerOperation(OperationName.GetMyContests, new TelleDexRequestBase());
     }
     private void HandleContestDataReady( OperationResponsePackage response ) {
         switch( response.CurrentOperationName ) {
@@ -405,7 +404,7 @@ public class popup_contestChat : UIDialog {
 
     /// <summary>
     /// Contest type 3 lists contestants by team, with the local user's team placed first. The table
-    /// then applies chatEntryRankSort. Setting contestantsAreLoaded at the end lets FixedUpdate
+    /// then applies userEntryRankSort. Setting contestantsAreLoaded at the end lets FixedUpdate
     /// start its timed reloads.
     /// </summary>
     private void populateContestEntries()
@@ -418,7 +417,7 @@ public class popup_contestChat : UIDialog {
         }
 
         // Sort by Team ID
-        if (currentContest.ContestTypeID == 3)
+        if (currentContest.ContestTypeID == (int)ContestType.Team)
         {
             List<OpponentContestant> sortedList = new List<OpponentContestant>();
             List<OpponentContestant> teamZeroList = contestantList.FindAll(s => s.TeamID == 0);
@@ -473,7 +472,7 @@ public class popup_contestChat : UIDialog {
         }
 
         userEntryTable.sorting = UITable.Sorting.Custom;
-        userEntryTable.onCustomSort = chatEntryRankSort;
+        userEntryTable.onCustomSort = userEntryRankSort;
 
         userEntryTable.Reposition();
         // Turning the table off and on again makes NGUI lay out the reused pool rows again.
@@ -678,11 +677,8 @@ public class popup_contestChat : UIDialog {
             if( thisChat.ID > this.lastChatReceivedId )
                 this.lastChatReceivedId = thisChat.ID;
             
-            long? currentContestChatId = currentContest.ChatID;
-            long? incomingChatId = thisChat.ChatID;
-
             // Only messages from this contest's chat become rows.
-            if (incomingChatId != currentContestChatId )
+            if (thisChat.ChatID != currentContest.ChatID)
                 continue;
 
             this.addChatEntry( thisChat, thisChat.FromUserID != localUserId );
