@@ -176,11 +176,9 @@ public class popup_Results : UIDialog {
 			
 			IPlayer currentPlayer = playerList.Find (s => s.PlayerId == thisCon.PlayerId);
 			
-			int	test1 = thisCon.LastRank;
-			
 			// LastRank is one-based; entries receive it zero-based, e.g. rank 1 becomes 0, so ranks 1
 			// to 4 show diamond, gold, silver and bronze.
-			int	modifiedRank = test1 - 1;
+			int	modifiedRank = thisCon.LastRank - 1;
 			
 			if (currentPlayer.PlayerId == GameDataSource._repository.UserId) {
 				
