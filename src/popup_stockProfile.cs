@@ -166,7 +166,7 @@ public class popup_stockProfile : UIDialog
         scrollView.ResetPosition();
     }
     
-    public void getChartData(string intreval)
+    public void getChartData(string interval)
     {
         // Pooled objects are returned first, so the destroy loop below only removes children that
         // were not handed out by a pool.
@@ -174,7 +174,7 @@ public class popup_stockProfile : UIDialog
         while (chartObject.transform.childCount > 0) {
             DestroyImmediate(chartObject.transform.GetChild(0).gameObject);
         }
-        GameDataSource._serverProxy.GetChartData(symbol, intreval);
+        GameDataSource._serverProxy.GetChartData(symbol, interval);
     }
 
     private void returnPoolObjects()
