@@ -308,7 +308,7 @@ public class popup_stockProfile : UIDialog
             placeHBar(xpos + xGridSize * 2.5, ctarget, xGridSize);
         }
         
-        double xaxis = 620; //static axis lineX
+        double xaxis = chartW; //static axis lineX
 
         // Draws the vertical axis line at the right edge of the chart.
         placeVBar(xaxis, 120, chartH);
