@@ -315,13 +315,13 @@ public class popup_stockProfile : UIDialog
 
         // Five notches split the chart height into quarters; each step moves 55 px and a quarter
         // of yrange in value, starting at lowbound.
-        double xtarget = chartH / 4.0;
-        double ytarget = yrange / 4;
+        double ystep = chartH / 4.0;
+        double measurestep = yrange / 4;
         double ypos = originY;
         for (int inc = 0; inc < 5; inc++) {
             placeMeasure(xaxis, ypos, lowbound);
-            ypos += xtarget;
-            lowbound += ytarget;
+            ypos += ystep;
+            lowbound += measurestep;
         }
 
         GameObject tmpLabel = PlaceObject( headLabelOffsetX, chartH + originY + headLabelOffsetY, labelPrefab, Vector3.one);
