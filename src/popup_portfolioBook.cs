@@ -239,11 +239,11 @@ public class popup_portfolioBook : UIDialog
 		doNewPortfolioTypeSelection();
 	}
 	
-	public void tryDeletePortfolio(PortfolioBookEntry inPortfolo)
+	public void tryDeletePortfolio(PortfolioBookEntry inPortfolio)
 	{
-		willDeletePortfolio = inPortfolo;
+		willDeletePortfolio = inPortfolio;
 
-		BFWUIManager.singleton.showYesNoDialog("Delete Portfolio", "Really delete the portfolio " + inPortfolo.myPortfolio.DraftPortfolioName + "?", "deletePortfolioConfirmed", string.Empty, gameObject, false);
+		BFWUIManager.singleton.showYesNoDialog("Delete Portfolio", "Really delete the portfolio " + inPortfolio.myPortfolio.DraftPortfolioName + "?", "deletePortfolioConfirmed", string.Empty, gameObject, false);
 	}
 	
 	public void deletePortfolioConfirmed()
