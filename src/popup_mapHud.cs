@@ -147,7 +147,6 @@ public class popup_mapHud : UIDialog
 	
 	void HandleUserOperationResponse (OperationResponsePackage response)
 	{
-		OperationResponseStatus response_status = response.ResponseStatus;
 		switch (response.CurrentOperationName)
 		{
 		case OperationName.GetUser:

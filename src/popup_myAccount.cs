@@ -39,7 +39,6 @@ public class popup_myAccount : UIDialog
 	{
 		GameDataSource._userDataManager.DataReady -= HandleUserOperationResponse;
 		
-		OperationResponseStatus response_status = response.ResponseStatus;
 		switch (response.CurrentOperationName)
 		{
 		case OperationName.GetUser:
