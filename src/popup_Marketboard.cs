@@ -398,43 +398,43 @@ public class popup_Marketboard : UIDialog {
 	
 	public void button_buy ()
 	{
-		doTransaction(1);
+		doTransaction((int)TransactionTypes.Buy);
 	}
 	
 	public void button_sellShort ()
 	{
 		//for shorting situations
-		doTransaction(3);
+		doTransaction((int)TransactionTypes.SellShort);
 	}
 	
 	public void button_SellAll ()
 	{
-		doTransaction(2);
+		doTransaction((int)TransactionTypes.Sell);
 	}
 	
 	public void button_coverAll ()
 	{
-		doTransaction(1);
+		doTransaction((int)TransactionTypes.Buy);
 	}
 	
 	public void button_coverSome ()
 	{
-		doTransaction(1);
+		doTransaction((int)TransactionTypes.Buy);
 	}
 	
 	public void button_shortMore ()
 	{
-		doTransaction(3);
+		doTransaction((int)TransactionTypes.SellShort);
 	}
 	
 	public void button_SellSome ()
 	{
-		doTransaction(2);
+		doTransaction((int)TransactionTypes.Sell);
 	}
 	
 	public void button_BuyMore ()
 	{
-		doTransaction(1);
+		doTransaction((int)TransactionTypes.Buy);
 	}
 	
 	public void button_Info ()
