@@ -166,7 +166,7 @@ public class popup_stockProfile : UIDialog
         scrollView.ResetPosition();
     }
     
-    public void getChartData(string intreval)
+    public void getChartData(string interval)
     {
         // Pooled objects are returned first, so the destroy loop below only removes children that
         // were not handed out by a pool.
@@ -174,7 +174,7 @@ public class popup_stockProfile : UIDialog
         while (chartObject.transform.childCount > 0) {
             DestroyImmediate(chartObject.transform.GetChild(0).gameObject);
         }
-        GameDataSource._serverProxy.GetChartData(symbol, intreval);
+        GameDataSource._serverProxy.GetChartData(symbol, interval);
     }
 
     private void returnPoolObjects()
@@ -308,20 +308,20 @@ public class popup_stockProfile : UIDialog
             placeHBar(xpos + xGridSize * 2.5, ctarget, xGridSize);
         }
         
-        double xaxis = 620; //static axis lineX
+        double xaxis = chartW; //static axis lineX
 
         // Draws the vertical axis line at the right edge of the chart.
         placeVBar(xaxis, 120, chartH);
 
         // Five notches split the chart height into quarters; each step moves 55 px and a quarter
         // of yrange in value, starting at lowbound.
-        double xtarget = chartH / 4.0;
-        double ytarget = yrange / 4;
+        double ystep = chartH / 4.0;
+        double measurestep = yrange / 4;
         double ypos = originY;
         for (int inc = 0; inc < 5; inc++) {
             placeMeasure(xaxis, ypos, lowbound);
-            ypos += xtarget;
-            lowbound += ytarget;
+            ypos += ystep;
+            lowbound += measurestep;
         }
 
         GameObject tmpLabel = PlaceObject( headLabelOffsetX, chartH + originY + headLabelOffsetY, labelPrefab, Vector3.one);
