@@ -299,31 +299,31 @@ public class TouchInputController : MonoBehaviour
                     // first.
                     if (result.distance <= distanceToTouch)
                     {
-                        TouchInputAgent timp = result.collider.gameObject.GetComponent<TouchInputAgent>();
-                        if (timp != null)
+                        TouchInputAgent agent = result.collider.gameObject.GetComponent<TouchInputAgent>();
+                        if (agent != null)
                         {
-                            if (objectsBeingTouched.Contains(timp))
+                            if (objectsBeingTouched.Contains(agent))
                             {
                                 if (inputAllowedThisFrame)
-                                    timp.OnMouseMoved_Detailed(result.point, pointForTouchRaycasting, result.textureCoord);
-                                objectsExpectingTouchThisPass.Remove(timp);
+                                    agent.OnMouseMoved_Detailed(result.point, pointForTouchRaycasting, result.textureCoord);
+                                objectsExpectingTouchThisPass.Remove(agent);
                                 // A modal agent stops delivery to anything behind it for this
                                 // touch.
-                                if (timp.objectIsModal)
+                                if (agent.objectIsModal)
                                     break;
                             }
-                            else if (objectsTouchableInScene.Contains(timp))
+                            else if (objectsTouchableInScene.Contains(agent))
                             {
-                                timp.isDebugging = isDebugging;
-                                timp.touchCamera = touchSourceCamera;
+                                agent.isDebugging = isDebugging;
+                                agent.touchCamera = touchSourceCamera;
                                 // Camera and debug flag are set on any hit agent, but it only
                                 // joins objectsBeingTouched and gets a down when input is allowed.
                                 if (inputAllowedThisFrame)
                                 {
-                                    objectsBeingTouched.Add(timp);
-                                    timp.OnMouseDown_Detailed(result.point, pointForTouchRaycasting, result.textureCoord);
+                                    objectsBeingTouched.Add(agent);
+                                    agent.OnMouseDown_Detailed(result.point, pointForTouchRaycasting, result.textureCoord);
                                 }
-                                if (timp.objectIsModal)
+                                if (agent.objectIsModal)
                                     break;
                             }
                         }

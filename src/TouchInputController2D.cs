@@ -33,23 +33,23 @@ public class TouchInputController2D : TouchInputController
 			}
 			for (int i=0; i <hitz.Length; i++)
 			{
-				TouchInputAgent timp = hitz[i].collider.gameObject.GetComponent<TouchInputAgent>();	
-				if (timp != null)
+				TouchInputAgent agent = hitz[i].collider.gameObject.GetComponent<TouchInputAgent>();	
+				if (agent != null)
 				{
-					if (objectsBeingTouched.Contains(timp))
+					if (objectsBeingTouched.Contains(agent))
 					{
-						timp.OnMouseMoved_Detailed(hitz[i].point, touchPosition, Vector2.zero);
-						objectsExpectingTouchThisPass.Remove(timp);
-                        if (timp.objectIsModal)
+						agent.OnMouseMoved_Detailed(hitz[i].point, touchPosition, Vector2.zero);
+						objectsExpectingTouchThisPass.Remove(agent);
+                        if (agent.objectIsModal)
                             break;
 					}
-					else if (objectsTouchableInScene.Contains(timp))
+					else if (objectsTouchableInScene.Contains(agent))
 					{
-						timp.isDebugging = isDebugging;
-						timp.setInputCamera(touchSourceCamera);
-						objectsBeingTouched.Add(timp);
-						timp.OnMouseDown_Detailed(hitz[i].point,touchPosition,Vector2.zero);
-                        if (timp.objectIsModal)
+						agent.isDebugging = isDebugging;
+						agent.setInputCamera(touchSourceCamera);
+						objectsBeingTouched.Add(agent);
+						agent.OnMouseDown_Detailed(hitz[i].point,touchPosition,Vector2.zero);
+                        if (agent.objectIsModal)
                             break;
 					}
 				}
@@ -79,33 +79,33 @@ public class TouchInputController2D : TouchInputController
             lastWorldCursorPoint = touchPosition;
 			for (int i=0; i <hitz.Length; i++)
 			{
-				TouchInputAgent timp = hitz[i].collider.gameObject.GetComponent<TouchInputAgent>();	
-				if (timp != null)
+				TouchInputAgent agent = hitz[i].collider.gameObject.GetComponent<TouchInputAgent>();	
+				if (agent != null)
 				{
-					if (objectsMouseIsOver.Contains(timp))
+					if (objectsMouseIsOver.Contains(agent))
 					{
-						timp.OnMouseMoved_Detailed(hitz[i].point, touchPosition, Vector2.zero);
-						objectsExpectingMouseOverThisPass.Remove(timp);
+						agent.OnMouseMoved_Detailed(hitz[i].point, touchPosition, Vector2.zero);
+						objectsExpectingMouseOverThisPass.Remove(agent);
 						// While button 0 stays down, an agent already hovered that the cursor is
 						// over gets a down the first time, so dragging onto it counts as a press.
 						if (mouseButton0Down)
 						{
-							if (!objectsBeingTouched.Contains(timp))
+							if (!objectsBeingTouched.Contains(agent))
 							{
-								objectsBeingTouched.Add(timp);
-								timp.OnMouseDown_Detailed(hitz[i].point, touchPosition, Vector2.zero);
+								objectsBeingTouched.Add(agent);
+								agent.OnMouseDown_Detailed(hitz[i].point, touchPosition, Vector2.zero);
 							}
 						}
-                        if (timp.objectIsModal)
+                        if (agent.objectIsModal)
                             break;
 					}
-					else if (objectsTouchableInScene.Contains(timp))
+					else if (objectsTouchableInScene.Contains(agent))
 					{
-						timp.isDebugging = isDebugging;
-						timp.setInputCamera(touchSourceCamera);
-						objectsMouseIsOver.Add(timp);
-						timp.OnMouseEnter_Detailed(hitz[i].point,touchPosition,Vector2.zero);
-                        if (timp.objectIsModal)
+						agent.isDebugging = isDebugging;
+						agent.setInputCamera(touchSourceCamera);
+						objectsMouseIsOver.Add(agent);
+						agent.OnMouseEnter_Detailed(hitz[i].point,touchPosition,Vector2.zero);
+                        if (agent.objectIsModal)
                             break;
 					}
 				}
