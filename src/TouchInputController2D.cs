@@ -23,7 +23,7 @@ public class TouchInputController2D : TouchInputController
             mouseButton0Down = true;
 			Vector3 touchPosition = touchSourceCamera.ScreenToWorldPoint(Input.mousePosition);
             // A zero-direction cast returns the colliders overlapping the cursor point.
-            RaycastHit2D[] hitz = Physics2D.RaycastAll(touchPosition, Vector2.zero);
+            RaycastHit2D[] hits = Physics2D.RaycastAll(touchPosition, Vector2.zero);
             lastWorldCursorPoint = touchPosition;
 			objectsExpectingTouchThisPass.Clear();
 			
@@ -31,14 +31,14 @@ public class TouchInputController2D : TouchInputController
 			{
 				objectsExpectingTouchThisPass.Add(t);
 			}
-			for (int i=0; i <hitz.Length; i++)
+			for (int i=0; i <hits.Length; i++)
 			{
-				TouchInputAgent agent = hitz[i].collider.gameObject.GetComponent<TouchInputAgent>();	
+				TouchInputAgent agent = hits[i].collider.gameObject.GetComponent<TouchInputAgent>();	
 				if (agent != null)
 				{
 					if (objectsBeingTouched.Contains(agent))
 					{
-						agent.OnMouseMoved_Detailed(hitz[i].point, touchPosition, Vector2.zero);
+						agent.OnMouseMoved_Detailed(hits[i].point, touchPosition, Vector2.zero);
 						objectsExpectingTouchThisPass.Remove(agent);
                         if (agent.objectIsModal)
                             break;
@@ -48,7 +48,7 @@ public class TouchInputController2D : TouchInputController
 						agent.isDebugging = isDebugging;
 						agent.setInputCamera(touchSourceCamera);
 						objectsBeingTouched.Add(agent);
-						agent.OnMouseDown_Detailed(hitz[i].point,touchPosition,Vector2.zero);
+						agent.OnMouseDown_Detailed(hits[i].point,touchPosition,Vector2.zero);
                         if (agent.objectIsModal)
                             break;
 					}
@@ -75,16 +75,16 @@ public class TouchInputController2D : TouchInputController
 			}
 			
 			Vector3 touchPosition = touchSourceCamera.ScreenToWorldPoint(Input.mousePosition);
-            RaycastHit2D[] hitz = Physics2D.RaycastAll(touchPosition, Vector2.zero);
+            RaycastHit2D[] hits = Physics2D.RaycastAll(touchPosition, Vector2.zero);
             lastWorldCursorPoint = touchPosition;
-			for (int i=0; i <hitz.Length; i++)
+			for (int i=0; i <hits.Length; i++)
 			{
-				TouchInputAgent agent = hitz[i].collider.gameObject.GetComponent<TouchInputAgent>();	
+				TouchInputAgent agent = hits[i].collider.gameObject.GetComponent<TouchInputAgent>();	
 				if (agent != null)
 				{
 					if (objectsMouseIsOver.Contains(agent))
 					{
-						agent.OnMouseMoved_Detailed(hitz[i].point, touchPosition, Vector2.zero);
+						agent.OnMouseMoved_Detailed(hits[i].point, touchPosition, Vector2.zero);
 						objectsExpectingMouseOverThisPass.Remove(agent);
 						// While button 0 stays down, an agent already hovered that the cursor is
 						// over gets a down the first time, so dragging onto it counts as a press.
@@ -93,7 +93,7 @@ public class TouchInputController2D : TouchInputController
 							if (!objectsBeingTouched.Contains(agent))
 							{
 								objectsBeingTouched.Add(agent);
-								agent.OnMouseDown_Detailed(hitz[i].point, touchPosition, Vector2.zero);
+								agent.OnMouseDown_Detailed(hits[i].point, touchPosition, Vector2.zero);
 							}
 						}
                         if (agent.objectIsModal)
@@ -104,7 +104,7 @@ public class TouchInputController2D : TouchInputController
 						agent.isDebugging = isDebugging;
 						agent.setInputCamera(touchSourceCamera);
 						objectsMouseIsOver.Add(agent);
-						agent.OnMouseEnter_Detailed(hitz[i].point,touchPosition,Vector2.zero);
+						agent.OnMouseEnter_Detailed(hits[i].point,touchPosition,Vector2.zero);
                         if (agent.objectIsModal)
                             break;
 					}
