@@ -47,7 +47,7 @@ public class ContestContestantsEntry : MonoBehaviour
 
         // Reads the preview popup's current contest, so that popup must be set before rows are
         // built.
-        if (popup_contestPreview.singleton.currentContest.ContestTypeID == 3)
+        if (popup_contestPreview.singleton.currentContest.ContestTypeID == (int)ContestType.Team)
         {
             // TeamID 0 is tinted red and any other team blue.
             if (inContestant.TeamID == 0)

@@ -1,5 +1,6 @@
 using UnityEngine;
 using TelleDex.DataModel.PlayerData;
+using TelleDex.DataModel.ContestData;
 
 /// <summary>
 /// Ranked contestant row in contest chat, with P&amp;L and team tint.
@@ -44,7 +45,7 @@ public class ContestUserListEntry : MonoBehaviour
         userPhotoTexture.mainTexture = (inPlayer != null ? inPlayer.PlayerImage : null) ?? GameDataSource.singleton.defaultUserPhoto;
 
         // ContestTypeID 3 tints by team: TeamID 0 red, others blue.
-        if (popup_contestChat.singleton.currentContest.ContestTypeID == 3)
+        if (popup_contestChat.singleton.currentContest.ContestTypeID == (int)ContestType.Team)
         {
             if (contestant.TeamID == 0)
             {
