@@ -62,10 +62,7 @@ public class ContestPortfolioStockEntry : MonoBehaviour
     public void UpdateMarketData()
     {
 
-        decimal dpc = instrument.PercentChangeSinceClosing;
-
-
-        percentChangeLabel.text = dpc.ToString("0.00") + "%";
+        percentChangeLabel.text = instrument.PercentChangeSinceClosing.ToString("0.00") + "%";
 
         lastSaleLabel.text = EquationHelper.formatCashValue(instrument.Price);
 
