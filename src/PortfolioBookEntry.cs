@@ -87,13 +87,13 @@ public class PortfolioBookEntry : MonoBehaviour {
 		
 		decimal calculatedMoneyAmount = new decimal(0);
 
-		foreach(IDraftPortfolioInstrument variable in localDraftArray){
+		foreach(IDraftPortfolioInstrument draftInstrument in localDraftArray){
 			// Each symbol must be known to the instrument list, or this row throws on the price
 			// lookup.
-			tempInstrument = GameDataSource._instruments.GetInstrument(variable.Symbol);
+			tempInstrument = GameDataSource._instruments.GetInstrument(draftInstrument.Symbol);
 			// Estimated value is the sum of current price times shares derived from the starting
 			// cash, for example 10 shares at 25 plus 4 at 50 gives 450.
-			calculatedMoneyAmount += tempInstrument.Price * (decimal)variable.GetCalculatedShares(myPortfolio.StartingCash);
+			calculatedMoneyAmount += tempInstrument.Price * (decimal)draftInstrument.GetCalculatedShares(myPortfolio.StartingCash);
 		}
 		
 		approxValueLabel.text = EquationHelper.formatCashValue(calculatedMoneyAmount);
