@@ -28,7 +28,7 @@ public class ContestListEntry : MonoBehaviour
     public GameObject contestFilledLabel;
 
     private IContest myContest;
-    private bool isContestLoby = false;
+    private bool isContestLobby = false;
     private bool isUpcoming = false;
     private bool isLive = false;
 
@@ -39,7 +39,7 @@ public class ContestListEntry : MonoBehaviour
 
         // These flags are copied from the popup at init and are not re-read, so a state change
         // needs the row re-initialised.
-        isContestLoby = popup_contests.singleton.currentUserType == ContestUserType.All;
+        isContestLobby = popup_contests.singleton.currentUserType == ContestUserType.All;
         isUpcoming = popup_contests.singleton.currentContestState == ContestState.NotStarted;
         isLive = popup_contests.singleton.currentContestState == ContestState.InProgress;
 
@@ -79,7 +79,7 @@ public class ContestListEntry : MonoBehaviour
         shortIcon.SetActive(myContest.ContestPortfolioType == DraftPortfolioType.Short);
 
         // Only the all-users lobby shows the enter button.
-        enterContestButton.SetActive(isContestLoby);
+        enterContestButton.SetActive(isContestLobby);
 
         contestFilledLabel.SetActive(false);
     }
