@@ -201,7 +201,7 @@ public class MapDayNightCycle : MonoBehaviour
 		lastColorFrom = transitionfromColor.color;
 		colorTransitionTimeframe.x = transitionfromColor.time;
 		colorTransitionTimeframe.y = transitionToColor.time;
-		// Overwrites the value from 738, so the blend starts from the current sprite tint.
+		// Overwrites the value set above, so the blend starts from the current sprite tint.
 		lastColorFrom = skySprite.color;
 	}
 
