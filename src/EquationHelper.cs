@@ -78,8 +78,7 @@ public class EquationHelper
 		// Pattern 1 puts a minus sign in front of the symbol, for example -$5.00 rather than
 		// ($5.00).
 		format.CurrencyNegativePattern = 1;
-		string result = string.Format(format, "{0:c}", inCash);
-		return result;
+		return string.Format(format, "{0:c}", inCash);
 	}
 
 	public static string formatNumberValue(decimal inValue)
@@ -87,7 +86,6 @@ public class EquationHelper
 		NumberFormatInfo format = new CultureInfo(CultureInfo.CurrentCulture.ToString()).NumberFormat;
 		format.CurrencyNegativePattern = 1;
 		// Zero gives "0", and the format object built above is not used.
-		string result = inValue.ToString("###,###,###,##0");
-		return result;
+		return inValue.ToString("###,###,###,##0");
 	}
 }

@@ -76,9 +76,7 @@ public static class SaveGameController
 		}
 		
 		//add it and return it
-		SaveGameDataEntry temp = new SaveGameDataEntry();
-		
-		return temp;
+		return new SaveGameDataEntry();
 	}	
 	#endregion
 	

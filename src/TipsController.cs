@@ -36,8 +36,7 @@ public class TipsLibrary : MonoBehaviour {
 	[SerializeField] public List<TipsEntry> tipsList = new List<TipsEntry>();
 	
 	public TipsEntry addNewTipToGame() {
-		TipsEntry newTip = TipsController.addNewTip();
-		return newTip;
+		return TipsController.addNewTip();
 	}
 }
 
