@@ -23,7 +23,7 @@ public class TouchInputController2D : TouchInputController
             mouseButton0Down = true;
 			Vector3 touchPosition = touchSourceCamera.ScreenToWorldPoint(Input.mousePosition);
             // A zero-direction cast returns the colliders overlapping the cursor point.
-            RaycastHit2D[] hitz = Physics2D.RaycastAll(touchPosition, Vector2.zero);
+            RaycastHit2D[] hits = Physics2D.RaycastAll(touchPosition, Vector2.zero);
             lastWorldCursorPoint = touchPosition;
 			objectsExpectingTouchThisPass.Clear();
 			
@@ -31,25 +31,25 @@ public class TouchInputController2D : TouchInputController
 			{
 				objectsExpectingTouchThisPass.Add(t);
 			}
-			for (int i=0; i <hitz.Length; i++)
+			for (int i=0; i <hits.Length; i++)
 			{
-				TouchInputAgent timp = hitz[i].collider.gameObject.GetComponent<TouchInputAgent>();	
-				if (timp != null)
+				TouchInputAgent agent = hits[i].collider.gameObject.GetComponent<TouchInputAgent>();	
+				if (agent != null)
 				{
-					if (objectsBeingTouched.Contains(timp))
+					if (objectsBeingTouched.Contains(agent))
 					{
-						timp.OnMouseMoved_Detailed(hitz[i].point, touchPosition, Vector2.zero);
-						objectsExpectingTouchThisPass.Remove(timp);
-                        if (timp.objectIsModal)
+						agent.OnMouseMoved_Detailed(hits[i].point, touchPosition, Vector2.zero);
+						objectsExpectingTouchThisPass.Remove(agent);
+                        if (agent.objectIsModal)
                             break;
 					}
-					else if (objectsTouchableInScene.Contains(timp))
+					else if (objectsTouchableInScene.Contains(agent))
 					{
-						timp.isDebugging = isDebugging;
-						timp.setInputCamera(touchSourceCamera);
-						objectsBeingTouched.Add(timp);
-						timp.OnMouseDown_Detailed(hitz[i].point,touchPosition,Vector2.zero);
-                        if (timp.objectIsModal)
+						agent.isDebugging = isDebugging;
+						agent.setInputCamera(touchSourceCamera);
+						objectsBeingTouched.Add(agent);
+						agent.OnMouseDown_Detailed(hits[i].point,touchPosition,Vector2.zero);
+                        if (agent.objectIsModal)
                             break;
 					}
 				}
@@ -75,37 +75,37 @@ public class TouchInputController2D : TouchInputController
 			}
 			
 			Vector3 touchPosition = touchSourceCamera.ScreenToWorldPoint(Input.mousePosition);
-            RaycastHit2D[] hitz = Physics2D.RaycastAll(touchPosition, Vector2.zero);
+            RaycastHit2D[] hits = Physics2D.RaycastAll(touchPosition, Vector2.zero);
             lastWorldCursorPoint = touchPosition;
-			for (int i=0; i <hitz.Length; i++)
+			for (int i=0; i <hits.Length; i++)
 			{
-				TouchInputAgent timp = hitz[i].collider.gameObject.GetComponent<TouchInputAgent>();	
-				if (timp != null)
+				TouchInputAgent agent = hits[i].collider.gameObject.GetComponent<TouchInputAgent>();	
+				if (agent != null)
 				{
-					if (objectsMouseIsOver.Contains(timp))
+					if (objectsMouseIsOver.Contains(agent))
 					{
-						timp.OnMouseMoved_Detailed(hitz[i].point, touchPosition, Vector2.zero);
-						objectsExpectingMouseOverThisPass.Remove(timp);
+						agent.OnMouseMoved_Detailed(hits[i].point, touchPosition, Vector2.zero);
+						objectsExpectingMouseOverThisPass.Remove(agent);
 						// While button 0 stays down, an agent already hovered that the cursor is
 						// over gets a down the first time, so dragging onto it counts as a press.
 						if (mouseButton0Down)
 						{
-							if (!objectsBeingTouched.Contains(timp))
+							if (!objectsBeingTouched.Contains(agent))
 							{
-								objectsBeingTouched.Add(timp);
-								timp.OnMouseDown_Detailed(hitz[i].point, touchPosition, Vector2.zero);
+								objectsBeingTouched.Add(agent);
+								agent.OnMouseDown_Detailed(hits[i].point, touchPosition, Vector2.zero);
 							}
 						}
-                        if (timp.objectIsModal)
+                        if (agent.objectIsModal)
                             break;
 					}
-					else if (objectsTouchableInScene.Contains(timp))
+					else if (objectsTouchableInScene.Contains(agent))
 					{
-						timp.isDebugging = isDebugging;
-						timp.setInputCamera(touchSourceCamera);
-						objectsMouseIsOver.Add(timp);
-						timp.OnMouseEnter_Detailed(hitz[i].point,touchPosition,Vector2.zero);
-                        if (timp.objectIsModal)
+						agent.isDebugging = isDebugging;
+						agent.setInputCamera(touchSourceCamera);
+						objectsMouseIsOver.Add(agent);
+						agent.OnMouseEnter_Detailed(hits[i].point,touchPosition,Vector2.zero);
+                        if (agent.objectIsModal)
                             break;
 					}
 				}
