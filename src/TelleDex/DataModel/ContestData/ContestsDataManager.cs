@@ -73,10 +73,10 @@ namespace TelleDex.DataModel.ContestData
             switch (operationName)
             {
                 case OperationName.GetMyContests:
-                    MyContestsResponse response6 = ResponseData.getResponse<MyContestsResponse>();
-                    if (response6.isSuccess && response6.contests != null)
+                    MyContestsResponse myContestsResponse = ResponseData.getResponse<MyContestsResponse>();
+                    if (myContestsResponse.isSuccess && myContestsResponse.contests != null)
                     {
-                        foreach (MyContestInfo contestData in response6.contests)
+                        foreach (MyContestInfo contestData in myContestsResponse.contests)
                         {
                             IContestInternal curContest = _contests.AddOrUpdateContest(contestData);
                             // The flag is cleared before the request is sent, so a later poll does
@@ -89,7 +89,7 @@ namespace TelleDex.DataModel.ContestData
                             }
                         }
                         this._nextFullContestServerUpdateTime = DateTime.Now.AddMinutes(1);
-                        _repository.WriteDebug("# contests from server = " + response6.contests.Count);
+                        _repository.WriteDebug("# contests from server = " + myContestsResponse.contests.Count);
                         DataRepositoryManager.instance.lastContesFinishedCheck = DateTime.Now;
 
                         // Persisted invites are pruned against the current contest IDs only after
@@ -97,29 +97,29 @@ namespace TelleDex.DataModel.ContestData
                         _repository.CurrentUser.PersistedState.DeleteObsoleteContestInvites(_contests.GetMyContestIds());
                     }
                     // Listeners are notified even on failure, with the status carrying the error.
-                    sendResponsePackage(operationName, null, new OperationResponseStatus(response6));
+                    sendResponsePackage(operationName, null, new OperationResponseStatus(myContestsResponse));
                     break;
                 case OperationName.srv_GetContestTypes:
-                    ContestTypesResponse response5 = ResponseData.getResponse<ContestTypesResponse>();
-                    this._contestTypes = response5.contestTypes;
+                    ContestTypesResponse contestTypesResponse = ResponseData.getResponse<ContestTypesResponse>();
+                    this._contestTypes = contestTypesResponse.contestTypes;
                     break;
                 case OperationName.ExecuteTransaction:
-                    TransactionResponse response4 = ResponseData.getResponse<TransactionResponse>();
-                    IContestInternal curContest10 = null;
+                    TransactionResponse transactionResponse = ResponseData.getResponse<TransactionResponse>();
+                    IContestInternal tradedContest = null;
                     // Success here is a string compare with "success", unlike the isSuccess flag
                     // used by the other replies.
-                    if (response4.status == "success")
+                    if (transactionResponse.status == "success")
                     {
-                        ContestTransactionBase transationBase = response4.Transaction;
+                        ContestTransactionBase transactionBase = transactionResponse.Transaction;
 
-                        ITransaction transation = new Transaction(_repository.UserId, transationBase);
+                        ITransaction transaction = new Transaction(_repository.UserId, transactionBase);
                         // The trade is applied locally only after the server confirms it; a reply
                         // for an unknown contest gives null and throws.
-                        curContest10 = (IContestInternal)_contests.GetContestById(transation.ContestId);
+                        tradedContest = (IContestInternal)_contests.GetContestById(transaction.ContestId);
                         
-                        curContest10.ExecuteTransaction(transation);
+                        tradedContest.ExecuteTransaction(transaction);
                     }                    
-                    sendResponsePackage(operationName, curContest10, new OperationResponseStatus( response4));
+                    sendResponsePackage(operationName, tradedContest, new OperationResponseStatus( transactionResponse));
                     break;
                 case OperationName.srv_GetPlayersInContest:
                     _repository.WriteDebug("Received players in contest");
@@ -127,12 +127,12 @@ namespace TelleDex.DataModel.ContestData
                     sendResponsePackage(operationName, null, new OperationResponseStatus(response));
                     break;
                 case OperationName.srv_GetUserContestTransactions:
-                    TransactionsResponse response3 = ResponseData.getResponse<TransactionsResponse>();
+                    TransactionsResponse transactionsResponse = ResponseData.getResponse<TransactionsResponse>();
                     // The contest ID comes from the original request, so the request must have
                     // been a ContestantsRequest.
                     int contestId = ((ContestantsRequest)ResponseData.Request).ContestID;
-                    _contests.UpdateUserTransactionHistory(contestId, response3.Transactions);
-                    sendResponsePackage(operationName, null, new OperationResponseStatus(response3));
+                    _contests.UpdateUserTransactionHistory(contestId, transactionsResponse.Transactions);
+                    sendResponsePackage(operationName, null, new OperationResponseStatus(transactionsResponse));
                     break;
             }
         }
