@@ -69,10 +69,10 @@ namespace TelleDex.DataModel.ChatData
                     // The cast throws if "chatParticipants" is missing or is not a List<int>.
                     List<int> chatParticipants = (List<int>)supportingData["chatParticipants"];
 
-                    ChatSession existingChatSession1;
-                    if (this.doesChatExist(chatParticipants, out existingChatSession1))
+                    ChatSession existingChatSession;
+                    if (this.doesChatExist(chatParticipants, out existingChatSession))
                     {
-                        sendResponsePackage(OperationName.CreateGroupChatSession, existingChatSession1, OperationResponseStatus.SuccessStatus());
+                        sendResponsePackage(OperationName.CreateGroupChatSession, existingChatSession, OperationResponseStatus.SuccessStatus());
                     }
                     else
                     {
@@ -87,7 +87,7 @@ namespace TelleDex.DataModel.ChatData
                     string messageText = (string)supportingData["message"];
 
                     //create a local chat message
-                    IChatMessage newChatMessage1 = new ChatMessage(messageSpeakerId, messageText);
+                    IChatMessage newChatMessage = new ChatMessage(messageSpeakerId, messageText);
 
                     SendChatMessageRequest sendChatMessageRequest = new SendChatMessageRequest
                     {
@@ -167,17 +167,17 @@ namespace TelleDex.DataModel.ChatData
 
                         // Sent whether or not the request succeeded; the status carries the
                         // outcome.
-                        sendResponsePackage(OperationName.GetLatestMessagesAndEvents, latestMessagesResponse, new OperationResponseStatus((TelleDexResponseBase)latestMessagesResponse));
+                        sendResponsePackage(OperationName.GetLatestMessagesAndEvents, latestMessagesResponse, new OperationResponseStatus(latestMessagesResponse));
                         break;
 
                     // The new session is cached before replying so a later create with the same
                     // participants finds it.
                     case OperationName.CreateGroupChatSession:
                         CreateChatResponse createChatResponse = ResponseData.getResponse<CreateChatResponse>();
-                        ChatInfo serverChatInfo1 = createChatResponse.ChatInfo;
-                        ChatSession newChatSession1 = new ChatSession(serverChatInfo1);
-                        _chatSessions.Add(newChatSession1);
-                        sendResponsePackage(OperationName.CreateGroupChatSession, newChatSession1, OperationResponseStatus.SuccessStatus());
+                        ChatInfo createdChatInfo = createChatResponse.ChatInfo;
+                        ChatSession createdChatSession = new ChatSession(createdChatInfo);
+                        _chatSessions.Add(createdChatSession);
+                        sendResponsePackage(OperationName.CreateGroupChatSession, createdChatSession, OperationResponseStatus.SuccessStatus());
 
                         break;
 
