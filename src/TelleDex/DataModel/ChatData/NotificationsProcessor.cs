@@ -140,7 +140,7 @@ namespace TelleDex.DataModel.ChatData
                     couldCreateNotification = true;
                 }
 
-                notification = (INotification)userNotification;
+                notification = userNotification;
             }
 
             if (transferMessage.StartsWith(CHAT_PREFIX_CONTESTINVITE))
@@ -149,7 +149,7 @@ namespace TelleDex.DataModel.ChatData
                 if (ContestInviteNotification.TryCreateContestInviteNotification(notificationId, transferMessage, out contestInvite, out errorMessage))
                 {
                     couldCreateNotification = true;
-                    notification = (INotification)contestInvite;
+                    notification = contestInvite;
                 }
                 else
                 {
