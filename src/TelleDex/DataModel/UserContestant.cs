@@ -80,9 +80,9 @@ namespace TelleDex.DataModel
         {
             AvailableCash = this.StartingCash;                       
             CurrentHoldingsCalculator.internal_ClearHoldings();
-            foreach (ITransaction id in this.TransactionHistory)
+            foreach (ITransaction transaction in this.TransactionHistory)
             {
-                UpdateAssetsForTransaction(id);
+                UpdateAssetsForTransaction(transaction);
             }
         }
 
@@ -97,7 +97,7 @@ namespace TelleDex.DataModel
         {
             switch (transaction.CurrentTransactionType)
             {
-                case 1:
+                case (int)TransactionTypes.Buy:
                     decimal escrowReturn = 0;
                     decimal amountRequired = transaction.Amount;
                     IHolding currentSymbol = CurrentHoldingsCalculator.GetHolding(transaction.Symbol);
@@ -118,11 +118,11 @@ namespace TelleDex.DataModel
                     CurrentHoldingsCalculator.internal_UpdateForTransaction(transaction.Symbol, transaction.Shares, transaction.Amount, 
                         -escrowReturn);
                     break;
-                case 2:
+                case (int)TransactionTypes.Sell:
                     AvailableCash += transaction.Amount;
                     CurrentHoldingsCalculator.internal_UpdateForTransaction(transaction.Symbol, -transaction.Shares, -transaction.Amount, 0);
                     break;
-                case 3:
+                case (int)TransactionTypes.SellShort:
 
                     // A short takes the amount out of cash and puts twice the amount into escrow.
                     AvailableCash -= transaction.Amount;
