@@ -100,16 +100,16 @@ namespace TelleDex.DataModel
                 case (int)TransactionTypes.Buy:
                     decimal escrowReturn = 0;
                     decimal amountRequired = transaction.Amount;
-                    IHolding currentSymbol = CurrentHoldingsCalculator.GetHolding(transaction.Symbol);
+                    IHolding currentHolding = CurrentHoldingsCalculator.GetHolding(transaction.Symbol);
                     // Buying against a short position releases the escrow in proportion to the
                     // shares covered.
-                    if (currentSymbol != null && currentSymbol.Shares < 0 && currentSymbol.Escrow > 0)
+                    if (currentHolding != null && currentHolding.Shares < 0 && currentHolding.Escrow > 0)
                     {
                         // buying to cover shorts
-                        int coveringShares = Math.Min((-currentSymbol.Shares), transaction.Shares);
+                        int coveringShares = Math.Min((-currentHolding.Shares), transaction.Shares);
                         // Shares is negative here, so the leading minus makes the ratio positive.
                         // Covering 50 of -100 shares with 2,000 in escrow returns 1,000.
-                        escrowReturn = -((decimal)coveringShares/currentSymbol.Shares) *currentSymbol.Escrow;
+                        escrowReturn = -((decimal)coveringShares/currentHolding.Shares) *currentHolding.Escrow;
                         amountRequired -= escrowReturn;
                     }
                     
