@@ -339,8 +339,8 @@ namespace TelleDex.Server
         /// </summary>
         public void GetChartData(string symbol, string interval)
         {
-            string cl = Settings["stock_chart_url"].Replace("%s%", symbol).Replace("%t%", interval);
-            GetWebData(cl, (error, data) =>
+            string url = Settings["stock_chart_url"].Replace("%s%", symbol).Replace("%t%", interval);
+            GetWebData(url, (error, data) =>
             {
                 if (string.IsNullOrEmpty(error))
                 {
