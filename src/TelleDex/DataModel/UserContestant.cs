@@ -80,9 +80,9 @@ namespace TelleDex.DataModel
         {
             AvailableCash = this.StartingCash;                       
             CurrentHoldingsCalculator.internal_ClearHoldings();
-            foreach (ITransaction id in this.TransactionHistory)
+            foreach (ITransaction transaction in this.TransactionHistory)
             {
-                UpdateAssetsForTransaction(id);
+                UpdateAssetsForTransaction(transaction);
             }
         }
 
@@ -97,19 +97,19 @@ namespace TelleDex.DataModel
         {
             switch (transaction.CurrentTransactionType)
             {
-                case 1:
+                case (int)TransactionTypes.Buy:
                     decimal escrowReturn = 0;
                     decimal amountRequired = transaction.Amount;
-                    IHolding currentSymbol = CurrentHoldingsCalculator.GetHolding(transaction.Symbol);
+                    IHolding currentHolding = CurrentHoldingsCalculator.GetHolding(transaction.Symbol);
                     // Buying against a short position releases the escrow in proportion to the
                     // shares covered.
-                    if (currentSymbol != null && currentSymbol.Shares < 0 && currentSymbol.Escrow > 0)
+                    if (currentHolding != null && currentHolding.Shares < 0 && currentHolding.Escrow > 0)
                     {
                         // buying to cover shorts
-                        int coveringShares = Math.Min((-currentSymbol.Shares), transaction.Shares);
+                        int coveringShares = Math.Min((-currentHolding.Shares), transaction.Shares);
                         // Shares is negative here, so the leading minus makes the ratio positive.
                         // Covering 50 of -100 shares with 2,000 in escrow returns 1,000.
-                        escrowReturn = -((decimal)coveringShares/currentSymbol.Shares) *currentSymbol.Escrow;
+                        escrowReturn = -((decimal)coveringShares/currentHolding.Shares) *currentHolding.Escrow;
                         amountRequired -= escrowReturn;
                     }
                     
@@ -118,11 +118,11 @@ namespace TelleDex.DataModel
                     CurrentHoldingsCalculator.internal_UpdateForTransaction(transaction.Symbol, transaction.Shares, transaction.Amount, 
                         -escrowReturn);
                     break;
-                case 2:
+                case (int)TransactionTypes.Sell:
                     AvailableCash += transaction.Amount;
                     CurrentHoldingsCalculator.internal_UpdateForTransaction(transaction.Symbol, -transaction.Shares, -transaction.Amount, 0);
                     break;
-                case 3:
+                case (int)TransactionTypes.SellShort:
 
                     // A short takes the amount out of cash and puts twice the amount into escrow.
                     AvailableCash -= transaction.Amount;
